@@ -138,7 +138,7 @@ public class ChapterTitleScreen : MonoBehaviour {
 
     void BackEvent()
     {
-        GameManager.Instance.SwitchTo(ScreenType.kListOfStoriesScreen);
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
     }
 
     private void ReadChapterStart()
@@ -192,7 +192,7 @@ public class ChapterTitleScreen : MonoBehaviour {
         // Skips the switch if the screen was closed, for example by Escape, while the timer was
         // pending.
         if (this.gameObject.activeSelf == true) {
-            GameManager.Instance.SwitchTo(ScreenType.kChapterCarouselScreen, this.currentChapterId, sTitle , textDesc.text);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_INGAMEPLAY, this.currentChapterId, sTitle , textDesc.text);
         }
     }
 }

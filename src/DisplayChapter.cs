@@ -190,7 +190,7 @@ public class DisplayChapter : MonoBehaviour
 
     void StartChapter()
     {
-        GameManager.Instance.SwitchTo(GameManager.Screen.Ch_TitlePage,chapterDetail.id, chapterDetail.slug, chapterDetail.title);
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTER_TITLE,chapterDetail.id, chapterDetail.slug, chapterDetail.title);
         AudioManager.Instance.PlayGamePlayMusic(true);
     }
 }

@@ -65,9 +65,9 @@ public class DisplayOurGame : MonoBehaviour
             // The retry rebuilds the names from the stored URLs, so it fetches whatever this tile
             // displays at retry time.
             GameManager.Instance.Response_ErrorRetry(0, () => {
-                string promoteGfx = "promote_ui_back_" + Path.GetFileName(imageUrl);     
-                string promoteGfxLogo = "promote_ui_logo_" + Path.GetFileName(logoUrl);     
-                _downloadPromoGfx(promoteGfx, promoteGfxLogo);
+                string retryGfx = "promote_ui_back_" + Path.GetFileName(imageUrl);
+                string retryGfxLogo = "promote_ui_logo_" + Path.GetFileName(logoUrl);
+                _downloadPromoGfx(retryGfx, retryGfxLogo);
                     });
             return;
         }

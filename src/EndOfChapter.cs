@@ -9,7 +9,6 @@ using Welsano.Localization;
 using ThirdParty.Mediation;
 using Assets.Scripts.Helpers;
 using Assets.Scripts.Api;
-using Welsano.Models;
 
 public class EndOfChapter : MonoBehaviour
 {
@@ -53,7 +52,7 @@ public class EndOfChapter : MonoBehaviour
     {
         AudioManager.Instance.PlayButtonClickedSound(null);
         EnableDisable(false);
-        GameManager.Instance.SwitchTo(ScreenType.kListOfStoriesScreen);
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
     }
 
     public void OnYesClickEvent()
@@ -130,10 +129,10 @@ public class EndOfChapter : MonoBehaviour
     private void LoadNextChapter() {
         // -1 marks that there is no next chapter, so the player returns to the story list.
         if (this.nextChapterValue == -1) {
-            GameManager.Instance.SwitchTo(ScreenType.kListOfStoriesScreen);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
         }
         else {
-            GameManager.Instance.SwitchTo(ScreenType.kChapterTitleScreen, nextChapterValue, nextChapterValue_Slug, this.nextChapterValue_Title);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTER_TITLE, nextChapterValue, nextChapterValue_Slug, this.nextChapterValue_Title);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Api;
 using DG.Tweening;
-using Assets.Scripts.Events;
 using Welsano;
 using Welsano.Audio;
 using Welsano.Helpers;

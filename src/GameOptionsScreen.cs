@@ -77,7 +77,7 @@ public class GameOptionsScreen : MonoBehaviour
         // Closing first schedules the game-play refresh and the hide; the title screen switch then
         // runs on top of that.
         CloseTheScreenClickEvent();
-        GameManager.Instance.SwitchTo((int)Util.ScreenName.TitleScreen);
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_TITLE);
         PromoteGame.instance.DisplayPromoteData();
         AudioManager.Instance.PlayBackgroundMusic(true);
     }

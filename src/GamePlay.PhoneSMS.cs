@@ -11,7 +11,6 @@ using Welsano.Helpers.UI;
 using Assets.Scripts.Api;
 using Assets.Scripts.GamePlay;
 using Assets.Scripts.Helpers;
-using Polyglot;
 
 
 class GamePlayPhoneSMS : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Api;
 using Assets.Scripts.Helpers;
-using Assets.Scripts.Models.CustomTypes;
 using poco;
 using Proyecto26;
 using Welsano;
@@ -120,7 +119,7 @@ public class LanguageScreen : MonoBehaviour
                 MyAccountScreen.instance.CloseFromLanguageScreen();
             }
 
-            GameManager.Instance.SwitchTo((int)Util.ScreenName.ChapterScreen);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
             // The buttons are removed after applying the language, so the list is empty until game
             // data loads again.
             ResetData();

@@ -5,7 +5,6 @@ using Welsano;
 using Assets.Scripts.Helpers;
 using Assets.Scripts.Api;
 using Welsano.Localization;
-using Assets.Scripts.Language;
 using ThirdParty.Facebook;
 using Welsano.Helpers;
 using Welsano.Audio;
@@ -223,7 +222,7 @@ public class MyAccountScreen : MonoBehaviour
     public void AlreadyWelsanoAccountClickEvent()
     {
         AudioManager.Instance.PlayButtonClickedSound();
-        AlreadyHaveWelsanoAccount.instance.OpenAlreadyHaveWelsanoAccountScreen();
+        LoginScreen.instance.EnableDisableObject(true);
         // The account page closes after the next screen has had 0.75 s to open over it.
         Invoke("CloseWithDelay", 0.75f);
     }

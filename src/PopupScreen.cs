@@ -1,7 +1,6 @@
 using System;
 using Welsano;
 using Welsano.Audio;
-using Welsano.Ads;
 using Welsano.Localization;
 using UnityEngine;
 using UnityEngine.UI;

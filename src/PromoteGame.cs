@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Api;
-using Assets.Scripts.Core.Interfaces;
 using Assets.Scripts.Helpers;
 using Welsano;
 using Welsano.Helpers;

@@ -142,7 +142,7 @@ public class SettingsScreen : MonoBehaviour
 
         ActionEvents.LogoutPlayer();
 
-        GameManager.Instance.SwitchTo(GameManager.Screen.SPLASHSCREEN_TYPE);
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_SPLASH);
     }
 
     ////////////////////// Toggle Music Event /////////

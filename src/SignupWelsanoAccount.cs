@@ -245,7 +245,7 @@ public class SignupWelsanoAccount : MonoBehaviour
 
                 GameManager.Instance.UpdateSessionAdsData(rootObject.session.ads);
 
-                GameManager.Instance.SwitchTo(GameManager.Screen.CHAPTERSCREEN_TYPE);
+                GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
                 EnableDisableObject(false);
             }
             else

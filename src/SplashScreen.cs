@@ -80,12 +80,12 @@ public class SplashScreen : MonoBehaviour
 
             LoadingPanel.instance.EnableDisableObject(true, false);
             LoadingPanel.instance.EnableSplashBackground(true);
-            GameManager.Instance.SwitchTo(GameManager.Screen.CHAPTERSCREEN_TYPE, GameManager.Screen.LOGINSCREEN_TYPE);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS, GameManager.GAMESTATE_TITLE);
         }
         else
         {
             SocialManager.SharedInstance.AuthenticateUser();
-            GameManager.Instance.SwitchTo(GameManager.Screen.LOGINSCREEN_TYPE);
+            GameManager.Instance.SwitchTo(GameManager.GAMESTATE_TITLE);
         }
     }
 

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Welsano.Localization;
 using Welsano;
 using Welsano.Audio;
-using Welsano.Models;
 
 using ThirdParty.Facebook;
 using ThirdParty.Notifications;
@@ -169,7 +168,7 @@ public class TitleScreen : MonoBehaviour
             LocalizationManager.Instance.GetValueForKey("EXIT_GAME_TITLE"),
             LocalizationManager.Instance.GetValueForKey("EXIT_GAME_BODY"),
             this,
-            isQuitPopup: true
+            isNoButtonHide: false
         );
     }
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using Assets.Scripts.Api;
 using Welsano.Audio;
 using ThirdParty.Mediation;
-using Welsano.View;
 using Crystal;
 
 namespace Welsano

@@ -1,5 +1,4 @@
 using Assets.Scripts.Api;
-using Assets.Scripts.DressUpScreen;
 using Assets.Scripts.Helpers;
 using System;
 using GoogleMobileAds.Api;

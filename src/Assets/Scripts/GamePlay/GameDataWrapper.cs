@@ -229,7 +229,7 @@ namespace Assets.Scripts.GamePlay
                 PopupScreen.Instance.DisplayPopupClickEvent(LocalizationManager.Instance.GetValueForKey("ALERT_ERRORS_TITLE"), LocalizationManager.Instance.GetValueForKey("OUT_OF_PA"), delegate (int btnResult)
                 {
                     // Every button leads back to the menu. Button 1 also opens the bank.
-                    GameManager.Instance.SwitchTo(GAME_SCREENS.MENU_SCREEN);
+                    GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
                     if (btnResult == 1)
                     {
                         MenuScreen.instance.BankClickEvent();

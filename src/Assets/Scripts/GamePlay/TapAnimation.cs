@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Welsano.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 

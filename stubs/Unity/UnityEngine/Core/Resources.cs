@@ -1,0 +1,199 @@
+// Stand-in for UnityEngine.Resources and TextAsset: loads files from the Resources folder (text, PNG art, prefab placeholders).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_Bytes;
+
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
+
+        public string text
+        {
+            get
+            {
+                var s = Encoding.UTF8.GetString(m_Bytes);
+                return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
+            }
+        }
+
+        public byte[] bytes => m_Bytes;
+        public long dataSize => m_Bytes.LongLength;
+        public override string ToString() => text;
+    }
+
+    public class ResourceRequest
+    {
+        public Object asset { get; internal set; }
+        public bool isDone => true;
+        public float progress => 1f;
+    }
+
+    /// <summary>
+    /// Root: env UNITY_RESOURCES, else "Resources" next to the running assembly, else src/Assets/Resources found walking up.
+    /// Text assets are .json/.txt/.bytes/.xml/.csv files; Sprite and Texture2D come from .png/.jpg files;
+    /// a GameObject (prefab) is a file named &lt;path&gt;.prefab (its content is not read) and loads as a placeholder.
+    /// </summary>
+    public static class Resources
+    {
+        static readonly string[] TextExts = { ".json", ".txt", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml" };
+        static readonly string[] ImageExts = { ".png", ".jpg", ".jpeg" };
+        static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
+        static string s_Root;
+
+        internal static void ClearCache() { s_Cache.Clear(); }
+
+        public static string RootPath
+        {
+            get
+            {
+                if (s_Root != null) return s_Root;
+                var env = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
+                if (!string.IsNullOrEmpty(env)) return s_Root = env;
+                var besideAssembly = Path.Combine(AppContext.BaseDirectory, "Resources");
+                if (Directory.Exists(besideAssembly)) return s_Root = besideAssembly;
+                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+                {
+                    var candidate = Path.Combine(dir.FullName, "src", "Assets", "Resources");
+                    if (Directory.Exists(candidate)) return s_Root = candidate;
+                }
+                return s_Root = besideAssembly;
+            }
+            set { s_Root = value; s_Cache.Clear(); }
+        }
+
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            path = path.Replace('\\', '/').Trim('/');
+            var key = (path, systemTypeInstance);
+            if (s_Cache.TryGetValue(key, out var cached) && cached != null) return cached;
+            var loaded = LoadFile(path, systemTypeInstance);
+            if (loaded != null) s_Cache[key] = loaded;
+            return loaded;
+        }
+
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load<T>(path) };
+
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+
+        public static Object[] LoadAll(string path, Type type)
+        {
+            var dir = Path.Combine(RootPath, (path ?? "").Replace('\\', '/').Trim('/'));
+            if (!Directory.Exists(dir)) return new Object[0];
+            var names = Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
+                .Where(f => !f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
+                .Select(f => Path.GetRelativePath(RootPath, f).Replace('\\', '/'))
+                .Select(f => f.Substring(0, f.Length - Path.GetExtension(f).Length))
+                .Distinct().OrderBy(f => f, StringComparer.Ordinal);
+            return names.Select(n => Load(n, type)).Where(o => o != null).ToArray();
+        }
+
+        public static void UnloadAsset(Object assetToUnload) { }
+
+        public static ResourceRequest UnloadUnusedAssets()
+        {
+            foreach (var k in s_Cache.Where(kv => kv.Value == null).Select(kv => kv.Key).ToArray()) s_Cache.Remove(k);
+            return new ResourceRequest();
+        }
+
+        static string Find(string path, string[] exts)
+        {
+            var basePath = Path.Combine(RootPath, path);
+            foreach (var e in exts)
+            {
+                var f = basePath + e;
+                if (File.Exists(f)) return f;
+            }
+            return null;
+        }
+
+        static Object LoadFile(string path, Type type)
+        {
+            string name = Path.GetFileName(path);
+            bool any = type == typeof(Object);
+            if (any || type == typeof(GameObject))
+            {
+                var prefab = Find(path, new[] { ".prefab" });
+                if (prefab != null) return SceneBuilder.NewPrefabAsset(name);
+                if (!any) return null;
+            }
+            if (any || type == typeof(TextAsset))
+            {
+                var f = Find(path, TextExts);
+                if (f != null) return new TextAsset(File.ReadAllBytes(f)) { name = name };
+                if (!any) return null;
+            }
+            if (any || type == typeof(Texture2D) || type == typeof(Texture) || type == typeof(Sprite))
+            {
+                var f = Find(path, ImageExts);
+                if (f == null) return null;
+                var tex = LoadTexture(File.ReadAllBytes(f), name);
+                if (type == typeof(Sprite))
+                {
+                    var sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                    sprite.name = name;
+                    return sprite;
+                }
+                return tex;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                // Other asset kinds (audio, fonts, materials): a blank one when a file of that name exists.
+                var dir = Path.GetDirectoryName(Path.Combine(RootPath, path));
+                if (dir != null && Directory.Exists(dir) && Directory.GetFiles(dir, name + ".*").Any(f => !f.EndsWith(".meta")))
+                    return SceneBuilder.CreateBlankAsset(type, name);
+            }
+            return null;
+        }
+
+        // The texture has the image's real size; the pixels are decoded when Texture2D.LoadImage can.
+        internal static Texture2D LoadTexture(byte[] data, string name)
+        {
+            var (w, h) = ImageSize(data);
+            var tex = new Texture2D(Math.Max(w, 1), Math.Max(h, 1));
+            try { tex.LoadImage(data); }
+            catch (Exception) { }
+            if (w > 0 && (tex.width != w || tex.height != h)) tex = new Texture2D(w, h);
+            tex.name = name;
+            return tex;
+        }
+
+        // Width and height from a PNG IHDR or a JPEG SOF header; (0, 0) when unknown.
+        internal static (int, int) ImageSize(byte[] d)
+        {
+            if (d == null) return (0, 0);
+            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
+                return (BigEndian(d, 16), BigEndian(d, 20));
+            if (d.Length > 4 && d[0] == 0xFF && d[1] == 0xD8)
+            {
+                int i = 2;
+                while (i + 9 < d.Length)
+                {
+                    if (d[i] != 0xFF) { i++; continue; }
+                    byte marker = d[i + 1];
+                    int len = (d[i + 2] << 8) | d[i + 3];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                        return ((d[i + 7] << 8) | d[i + 8], (d[i + 5] << 8) | d[i + 6]);
+                    i += 2 + len;
+                }
+            }
+            return (0, 0);
+        }
+
+        static int BigEndian(byte[] d, int o) => (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3];
+    }
+}

@@ -1,0 +1,82 @@
+// Test fixture: the game server stand-in in process on the configured URL, a fresh data folder and the scene loaded as the player loads it.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+[CollectionDefinition("game", DisableParallelization = true)]
+public class GameCollection : ICollectionFixture<GameFixture> { }
+
+public class GameFixture : IDisposable
+{
+    public readonly GameServer.Server Server;
+
+    public GameFixture()
+    {
+        var config = JObject.Parse(Resources.Load<TextAsset>("config").text);
+        var url = new Uri((string)config["api_url"]).GetLeftPart(UriPartial.Authority);
+        Server = GameServer.Server.Create(new[] { "--urls", url });
+        Server.App.StartAsync().GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        Server.App.StopAsync().GetAwaiter().GetResult();
+    }
+}
+
+[Collection("game")]
+public abstract class GameTest
+{
+    protected readonly GameFixture Fixture;
+
+    protected GameTest(GameFixture fixture)
+    {
+        Fixture = fixture;
+        // Handlers of the last test's scene objects leave the static events, as a fresh process would have them.
+        foreach (var f in typeof(ActionEvents).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            f.SetValue(null, null);
+        var data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        Application.SetPersistentDataPath(data);
+        Scene.Load();
+    }
+
+    /// <summary>Lets the game run for the given game time, frame by frame, giving replies from the server time to arrive.</summary>
+    protected static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 1f / 30f)
+        {
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(1);
+        }
+    }
+
+    /// <summary>Runs frames until the condition holds; fails after the given game time.</summary>
+    protected static void RunUntil(Func<bool> condition, float seconds = 20)
+    {
+        for (float t = 0; t < seconds; t += 1f / 30f)
+        {
+            if (condition()) return;
+            EngineLoop.Step(1f / 30f);
+            Thread.Sleep(2);
+        }
+        Assert.True(condition(), "timed out; screen:\n" + Commands.ScreenText());
+    }
+
+    protected static string ScreenText => Commands.ScreenText();
+
+    protected static void Tap(string target, string arg = null) => Commands.Tap(target, arg);
+    protected static void Type(string target, string text) => Commands.TypeText(target, text);
+    protected static void Key(KeyCode key) { EngineLoop.PressKey(key); Run(0.1f); }
+
+    /// <summary>Boots to the title screen.</summary>
+    protected static void BootToTitle()
+    {
+        RunUntil(() => TitleScreen.instance != null && TitleScreen.instance.gameObject.activeInHierarchy && !SplashScreen.instance.gameObject.activeInHierarchy);
+    }
+}
