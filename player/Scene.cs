@@ -25,6 +25,7 @@ public static class Scene
     static readonly string[][] Labels =
     {
         new[] { "TitleScreen", "playNowBtn", "PLAY_NOW" }, new[] { "TitleScreen", "loginBtn", "LOGIN" },
+        new[] { "UpdatePopup", "btnUpdate", "UPDATE" }, new[] { "UpdatePopup", "btnLater", "LATER" },
     };
 
     public static GameObject Load()
@@ -38,9 +39,9 @@ public static class Scene
         foreach (var label in Labels)
         {
             var screen = scene.GetComponentInChildren(typeof(GameManager).Assembly.GetType(label[0]), true);
-            var button = (Component)screen.GetType().GetField(label[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(screen);
+            var button = screen.GetType().GetField(label[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(screen);
             var text = new GameObject("Text");
-            text.transform.SetParent(button.transform, false);
+            text.transform.SetParent(button is GameObject ? ((GameObject)button).transform : ((Component)button).transform, false);
             text.AddComponent<Text>();
             typeof(LocalizedLabel).GetField("localizedKey", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(text.AddComponent<LocalizedLabel>(), label[2]);
         }

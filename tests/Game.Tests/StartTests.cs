@@ -17,3 +17,70 @@ public class StartTests : GameTest
         Assert.Contains("PLAY NOW", ScreenText);
     }
 }
+
+public class UpdatePromptTests : GameTest
+{
+    public UpdatePromptTests(GameFixture fixture) : base(fixture) { }
+
+    /// <summary>Boots with app_config asking for an update (forced or not).</summary>
+    static void BootWithUpdate(string force)
+    {
+        var original = Resources.RootPath;
+        var copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "Resources");
+        foreach (var file in Directory.GetFiles(original, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(copy, Path.GetRelativePath(original, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        var config = Path.Combine(copy, "app_config.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"updateRequired\": \"\"", "\"updateRequired\": \"true\"").Replace("\"updateForce\": \"false\"", "\"updateForce\": \"" + force + "\""));
+        Resources.RootPath = copy;
+        try { Run(3); }
+        finally { Resources.RootPath = original; }
+    }
+
+    [Fact]
+    public void LaterContinuesToTheTitleScreen()
+    {
+        BootWithUpdate("false");
+        Assert.Contains("[UpdatePopup]", ScreenText);
+        Assert.Contains("LATER", ScreenText);
+        Assert.False(TitleScreen.instance.gameObject.activeSelf);
+        Tap("UpdatePopup.OnLaterClickEvent");
+        BootToTitle();
+        Assert.DoesNotContain("[UpdatePopup]", ScreenText);
+    }
+
+    [Fact]
+    public void AForcedUpdateHidesLaterAndUpdateOpensTheStore()
+    {
+        BootWithUpdate("true");
+        Assert.DoesNotContain("LATER", ScreenText);
+        var log = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(log);
+        try { Tap("UpdatePopup.OnUpdateClickEvent"); }
+        finally { Console.SetOut(stdout); }
+        Assert.Contains("OpenURL: https://example.com/store/android", log.ToString());
+        Run(2);
+        Assert.False(TitleScreen.instance.gameObject.activeSelf);
+    }
+}
+
+public class ExitTests : GameTest
+{
+    public ExitTests(GameFixture fixture) : base(fixture) { }
+
+    [Fact]
+    public void EscapeOnTheTitleAsksAndOkQuits()
+    {
+        BootToTitle();
+        Key(KeyCode.Escape);
+        Assert.Contains("Do you really want to quit the game?", ScreenText);
+        Assert.False(EngineLoop.QuitRequested);
+        Tap("PopupScreen.OkayClickEvent");
+        Run(0.5f);
+        Assert.True(EngineLoop.QuitRequested);
+    }
+}
