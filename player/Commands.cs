@@ -53,7 +53,8 @@ public static class Commands
         for (int i = 0; i < ps.Length; i++)
         {
             string text = i < args.Length ? (i == ps.Length - 1 && ps[i].ParameterType == typeof(string) ? string.Join(" ", args.Skip(i)) : args[i]) : null;
-            values[i] = Parse(text, ps[i]);
+            // An engine-object argument names a field of the screen, as a scene button passes it (tap MyAccountScreen.UpdateUserName inputFieldUserName).
+            values[i] = text != null && typeof(UnityEngine.Object).IsAssignableFrom(ps[i].ParameterType) ? Member(comp, text, out owner) : Parse(text, ps[i]);
         }
         method.Invoke(comp, values);
     }
@@ -63,7 +64,9 @@ public static class Commands
     {
         string member; object owner;
         var comp = Find(target, out member);
-        var input = Member(comp, member, out owner) as InputField;
+        var value = Member(comp, member, out owner);
+        // A screen may hold the Text an InputField shows instead of the field: that field.
+        var input = value as InputField ?? EngineLoop.AllObjects.SelectMany(go => go.GetComponents<InputField>()).FirstOrDefault(f => value is Text && f.textComponent == value);
         if (input == null) throw new ArgumentException(target + " is not an InputField");
         input.text = text;
         if (input.onEndEdit != null) input.onEndEdit.Invoke(text);
@@ -99,13 +102,22 @@ public static class Commands
         int n = 1;
         int hash = typeName.IndexOf('#');
         if (hash >= 0) { n = int.Parse(typeName.Substring(hash + 1)); typeName = typeName.Substring(0, hash); }
-        var found = EngineLoop.AllObjects.Where(go => go.activeInHierarchy)
-            .SelectMany(go => go.GetComponents<Component>())
-            .Where(c => c != null && c.GetType().Name == typeName && (!(c is Behaviour) || ((Behaviour)c).enabled))
-            .ToList();
+        var all = EngineLoop.AllObjects.SelectMany(go => go.GetComponents<Component>()).Where(c => c != null && c.GetType().Name == typeName).ToList();
+        // A spawned row is also found by its prefab (object) name, through the component that has the method: tap ButtonCloth#2.OnPointerClick clicks its Button.
+        string method = member;
+        if (!all.Any(c => HasMethod(c, method)))
+        {
+            var named = EngineLoop.AllObjects.Where(go => go.name == typeName).Select(go => go.GetComponents<Component>().FirstOrDefault(c => c != null && HasMethod(c, method))).Where(c => c != null).ToList();
+            if (named.Count > 0) all = named;
+        }
+        // A scene button may call a screen that is hidden (the menu button opens the hidden menu).
+        var found = all.Where(c => c.gameObject.activeInHierarchy && (!(c is Behaviour) || ((Behaviour)c).enabled)).ToList();
+        if (found.Count == 0) found = all;
         if (found.Count < n) throw new ArgumentException("no active " + typeName + (n > 1 ? " #" + n : ""));
         return found[n - 1];
     }
+
+    static bool HasMethod(Component c, string name) => c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Any(m => m.Name == name);
 
     static object Member(object comp, string member, out object owner)
     {

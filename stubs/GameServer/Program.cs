@@ -99,6 +99,11 @@ public class Server
             string body = await new StreamReader(http.Request.Body).ReadToEndAsync();
             lock (State.Lock)
             {
+                if (State.FailingRequests > 0 && path != "errors")
+                {
+                    State.FailingRequests--;
+                    return Results.StatusCode(500);
+                }
                 var call = new Call { Http = http, State = State, Content = Content, Body = body, Account = FindAccount(http) };
                 if (needsToken && call.Avatar == null)
                     return Reply(call, null, new List<string> { "You are not logged in." }, logout: true);

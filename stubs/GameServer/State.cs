@@ -8,6 +8,7 @@ public class Account
     public string Email;
     public string Password;
     public string FacebookId;
+    public string GameCenterId;   // the Play Games id the last log-in or sign-up sent
     public Avatar Avatar;
 }
 
@@ -63,6 +64,7 @@ public class ServerState
     public readonly List<Dictionary<string, string>> IapReports = new();
     public readonly List<string> Purchases = new();
     public TimeSpan ClockOffset = TimeSpan.Zero;   // tests move the clock forward to run timers out
+    public int FailingRequests;                     // tests make the next requests fail with a server error
     private int nextId = 1000;
     private int nextPurchaseId = 1;
 

@@ -13,20 +13,29 @@ public class GameCollection : ICollectionFixture<GameFixture> { }
 
 public class GameFixture : IDisposable
 {
-    public readonly GameServer.Server Server;
+    public GameServer.Server Server;
+    readonly string url;
 
     public GameFixture()
     {
         var config = JObject.Parse(Resources.Load<TextAsset>("config").text);
-        var url = new Uri((string)config["api_url"]).GetLeftPart(UriPartial.Authority);
+        url = new Uri((string)config["api_url"]).GetLeftPart(UriPartial.Authority);
         Server = GameServer.Server.Create(new[] { "--urls", url });
         Server.App.StartAsync().GetAwaiter().GetResult();
     }
 
-    public void Dispose()
+    public void StopServer() => Server.App.StopAsync().GetAwaiter().GetResult();
+
+    /// <summary>Starts the server again after StopServer, keeping its state.</summary>
+    public void StartServer()
     {
-        Server.App.StopAsync().GetAwaiter().GetResult();
+        var state = Server.State;
+        Server = GameServer.Server.Create(new[] { "--urls", url });
+        Server.State = state;
+        Server.App.StartAsync().GetAwaiter().GetResult();
     }
+
+    public void Dispose() => StopServer();
 }
 
 [Collection("game")]
@@ -37,12 +46,18 @@ public abstract class GameTest
     protected GameTest(GameFixture fixture)
     {
         Fixture = fixture;
-        // Handlers of the last test's scene objects leave the static events, as a fresh process would have them.
-        foreach (var f in typeof(ActionEvents).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-            f.SetValue(null, null);
         var data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Application.SetPersistentDataPath(data);
+        Restart();
+    }
+
+    /// <summary>Quits and starts the game again with the same saved data.</summary>
+    protected static void Restart()
+    {
+        // Handlers of the last scene's objects leave the static events, as a fresh process would have them.
+        foreach (var f in typeof(ActionEvents).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            f.SetValue(null, null);
         Scene.Load();
     }
 
@@ -63,7 +78,7 @@ public abstract class GameTest
         {
             if (condition()) return;
             EngineLoop.Step(1f / 30f);
-            Thread.Sleep(2);
+            Thread.Sleep(5);
         }
         Assert.True(condition(), "timed out; screen:\n" + Commands.ScreenText());
     }
