@@ -268,6 +268,7 @@ public class FreeApScreen : MonoBehaviour
         LoadRandomChest();
         LoadCalendarChest();
         LoadCoinsChest();
+        LoadDailyReward();
     }
 
     /// <summary>
@@ -807,6 +808,15 @@ public class FreeApScreen : MonoBehaviour
                                 {
                                     AnalyticsManager.Instance.TrackContentEvent("rewardVideo_start", "At Open Daily Reward Chest");
                                 }
+                                else
+                                {
+                                    MediationManager.Instance.OnRewardedVideoWatchedCompletely -= OnRewardedVideoForDailyRewardCompleted;
+                                    MediationManager.Instance.OnRewardedVideoClosed -= HandleOnRewardedVideoClosedDailyReward;
+
+                                    PopupScreen.Instance.DisplayPopupClickEvent(LocalizationManager.Instance.GetValueForKey("NO_VIDEO_ADS_TITLE", false),
+                                           LocalizationManager.Instance.GetValueForKey("NO_VIDEO_ADS_BODY", false),
+                                           this, true, true);
+                                }
 
                                 AnalyticsManager.Instance.TrackContentEvent("open_daily_reward_chest", "[\"rewardVideo\":true]");
                             }
@@ -1103,6 +1113,7 @@ public class FreeApScreen : MonoBehaviour
             case 1: //CALENDER CHEST
                 isCalendarChestLoaded = false;
                 LoadCalendarChest();
+                LoadDailyReward();
                 break;
             case 2: //COINS CHEST
                 isCoinsChestLoaded = false;

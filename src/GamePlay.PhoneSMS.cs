@@ -221,7 +221,7 @@ class GamePlayPhoneSMS : MonoBehaviour
       sequence.Append(this.transform.DOLocalMoveY(hiddenLoc.y, 1));
       sequence.Insert(0f, this.transform.DOScale(hiddenScale, 1f));
 
-      Invoke("ClearContainer", 1);
+      Invoke("ClearMessagesContainer", 1);
     }
   }
 

@@ -264,6 +264,8 @@ public class InAppPurchaseScreen : MonoBehaviour
     {
         EnableDisableObject(false);
         rectTransform.anchoredPosition = hiddenPosition;
+        // The dress-up shop blocks its back key while the bank is open over it.
+        Assets.Scripts.DressUp.DressUpScreen.isOpenChildObject = false;
     }
 
     private void HandleOnInAppPurchaseInitialized(bool result)

@@ -120,9 +120,10 @@ public class LanguageScreen : MonoBehaviour
             }
 
             GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
-            // The buttons are removed after applying the language, so the list is empty until game
-            // data loads again.
+            // The buttons are removed after applying the language and built again, so the picker
+            // lists the languages when it is opened again.
             ResetData();
+            OnLoadGameData();
             EnableDisableObject(false);
         }
     }

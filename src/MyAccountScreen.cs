@@ -210,6 +210,7 @@ public class MyAccountScreen : MonoBehaviour
         canvasGroup.DOFade(0, 0.5f);
         Invoke("WaitAndDisable", 0.75f);
 
+        ChapterScreen.instance.EnableDisableObject(true);
         ChapterScreen.instance.Invoke("UpdateOpenChildObject", 0.15f);
     }
 
@@ -222,6 +223,8 @@ public class MyAccountScreen : MonoBehaviour
     public void AlreadyWelsanoAccountClickEvent()
     {
         AudioManager.Instance.PlayButtonClickedSound();
+        // The login panel belongs to the title, whose state a log-in leaves for the chapter list.
+        GameManager.Instance.SwitchTo(GameManager.GAMESTATE_TITLE);
         LoginScreen.instance.EnableDisableObject(true);
         // The account page closes after the next screen has had 0.75 s to open over it.
         Invoke("CloseWithDelay", 0.75f);

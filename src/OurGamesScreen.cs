@@ -3,6 +3,8 @@ using DG.Tweening;
 using Welsano;
 using Welsano.Audio;
 using ThirdParty.Analytics;
+using Assets.Scripts.Api;
+using Assets.Scripts.Helpers;
 using UnityEngine;
 
 /// <summary>
@@ -63,6 +65,30 @@ public class OurGamesScreen : MonoBehaviour {
 
     public void LoadOurGameData()
     {
+        CSRequestHelper requestHelper = new CSRequestHelper()
+        {
+            Uri = RestApi.getAPI_GetOurGames(),
+            Method = "GET",
+            Headers = GameManager.Instance.getGameData().buildAuthDict()
+        };
+
+        ClientServerManager.SendServerCall<string>(requestHelper, response =>
+        {
+            var serializedResponse = JsonUtility.FromJson<OurGamesResponse.RootObject>(response);
+
+            if (GameManager.Instance.Response_IsLoggedOut(serializedResponse))
+                return;
+
+            if (GameManager.Instance.Response_HasErrors(serializedResponse))
+            {
+                GameManager.Instance.Response_ShowErrors("getAPI_GetOurGames", serializedResponse);
+                return;
+            }
+
+            ResetData();
+            ourGamesDataList = serializedResponse.payload.items;
+            SpawnOurGamesData();
+        });
     }
 
     public void OpenOurScreen()

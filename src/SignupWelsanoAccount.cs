@@ -245,7 +245,8 @@ public class SignupWelsanoAccount : MonoBehaviour
 
                 GameManager.Instance.UpdateSessionAdsData(rootObject.session.ads);
 
-                GameManager.Instance.SwitchTo(GameManager.GAMESTATE_CHAPTERS);
+                MyAccountScreen.instance.EnableDisableObject(true);
+                MyAccountScreen.instance.CustomInit();
                 EnableDisableObject(false);
             }
             else

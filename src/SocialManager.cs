@@ -136,6 +136,10 @@ public class SocialManager
                 }
             });
         }
+        else
+        {
+            AuthenticateUser();
+        }
     }
 
     public void SubmitAchievement(string iOsAchievementID, string androidAchievementID, double progress)
@@ -157,6 +161,10 @@ public class SocialManager
                     OnSubmitAchievement(success, progress);
                 }
             });
+        }
+        else
+        {
+            AuthenticateUser();
         }
     }
 

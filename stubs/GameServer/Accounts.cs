@@ -195,12 +195,13 @@ public static partial class Endpoints
     static object LoggedIn(Call c, Account account)
     {
         c.Account = account;
+        if (c.Field("gameCenterId") != "") account.GameCenterId = c.Field("gameCenterId");
         return new
         {
             token = c.State.NewToken(account),
             user = new
             {
-                id = account.Id,
+                id = account.Guest ? 0 : account.Id,   // the game takes user id 0 for a guest (MyAccountScreen)
                 guest = account.Guest,
                 state = account.Guest ? 0 : 1,
                 username = account.Avatar.Username,

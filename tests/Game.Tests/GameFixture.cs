@@ -49,6 +49,8 @@ public abstract class GameTest
         var data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Application.SetPersistentDataPath(data);
+        // A fresh ads SDK: no video or handler left loaded by the last test's scene.
+        GoogleMobileAds.Api.AdsStandIn.Reset();
         Restart();
     }
 

@@ -121,6 +121,9 @@ namespace ThirdParty.Mediation
             rewardBasedVideoAdmob.OnAdFailedToLoad += HandleRewardBasedVideoFailedToLoad;
             rewardBasedVideoAdmob.OnAdRewarded += HandleRewardBasedVideoRewarded;
             rewardBasedVideoAdmob.OnAdClosed += HandleRewardBasedVideoClosed;
+
+            RequestRewardedVideoLoad();
+            RequestInterstitialLoad();
         }
 
         #endregion Initialization
@@ -202,7 +205,6 @@ namespace ThirdParty.Mediation
             if (GameManager.Instance.GetSessionAdsData() != null && !GameManager.Instance.GetSessionAdsData().intertistial) return false;
 
             bool isInterstitialShown = false;
-            // Throws if no interstitial was ever requested, since interstitialAdmob is then null.
             if (interstitialAdmob.IsLoaded())
             {
                 interstitialAdmob.Show();

@@ -7,8 +7,8 @@ using System.Collections.Generic;
 namespace Welsano.Localization
 {
     /// <summary>
-    /// Lazily created singleton holding key-to-text pairs for the current locale. After a language
-    /// change, the next lookup reloads them.
+    /// Lazily created singleton holding key-to-text pairs for the current locale. A language change
+    /// reloads them.
     /// </summary>
     public class LocalizationManager : MonoBehaviour
     {
@@ -73,7 +73,7 @@ namespace Welsano.Localization
         /// <param name="key">Key.</param>
         public string GetValueForKey(string key, bool shouldCapitalize = false)
         {
-            // Loads on first use, and again after a language change has cleared the dictionary.
+            // Loads on first use.
             if (localTextDictionary == null)
             {
                 localTextDictionary = GetDictionaryJSON(Utils.GetLocaleCode());
@@ -102,8 +102,9 @@ namespace Welsano.Localization
 
         private void HandleOnLanguageChanged()
         {
-            // Only clears the dictionary; the next lookup loads the new language.
-            localTextDictionary = null;
+            // Loads the new language at once, so labels shown from now on (LocalizedLabel.OnEnable
+            // fills only from a loaded dictionary) come in it.
+            LoadDictionary();
         }
     }
 }

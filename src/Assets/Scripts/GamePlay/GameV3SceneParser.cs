@@ -86,7 +86,7 @@ namespace Assets.Scripts.GamePlay
 
                 // A completed chapter with no next chapter is marked with -1. In that case the
                 // next slug and title are left unset.
-                if (response.payload.events.chapter.next == null) //ultimo chapter
+                if (response.payload.events.chapter.next == null || response.payload.events.chapter.next.id == 0) //ultimo chapter
                 {
                     currState.endOfChapter_Next = -1;
                 }

@@ -30,6 +30,7 @@ namespace UnityEngine
         static readonly ConcurrentQueue<Action> s_Posts = new ConcurrentQueue<Action>();
         static readonly List<Exception> s_Exceptions = new List<Exception>();
         static int s_Suspended;
+        static GameObject s_Dragged;
 
         /// <summary>Every live GameObject (scene and created; not prefab assets, not destroyed).</summary>
         public static IEnumerable<GameObject> AllObjects => s_Objects.Where(g => !g.m_Destroyed && !g.IsInAsset).ToArray();
@@ -64,6 +65,7 @@ namespace UnityEngine
             QuitRequested = false;
             Time.ResetClock();
             Input.ResetKeys();
+            s_Dragged = null;
             Resources.ClearCache();
             PlayerPrefs.ClearCache();
             SceneBuilder.ClearRoots();
@@ -85,6 +87,11 @@ namespace UnityEngine
             for (int i = 0; i < posts && s_Posts.TryDequeue(out var post); i++) Run(post);
 
             RunStarts();
+
+            // The pointer held down on an object drags it: OnMouseDrag every frame, before Update.
+            if (s_Dragged != null)
+                foreach (var c in s_Dragged.ComponentList.ToArray())
+                    if (c is MonoBehaviour && IsLive(c)) Messages.Send(c, "OnMouseDrag");
 
             foreach (var c in s_Updatables.ToArray())
                 if (c.m_Started && IsLive(c)) Messages.Send(c, "Update");
@@ -119,6 +126,9 @@ namespace UnityEngine
 
         /// <summary>Input.GetKeyDown(key) is true during the next frame only.</summary>
         public static void PressKey(KeyCode key) => Input.QueueKey(key);
+
+        /// <summary>Moves the pointer (Input.mousePosition) to a screen position, held down on `pressedOn` (which gets OnMouseDrag every frame) or, when null, released.</summary>
+        public static void MovePointer(Vector3 screenPosition, GameObject pressedOn) { Input.mousePosition = screenPosition; s_Dragged = pressedOn; }
 
         /// <summary>Sends OnApplicationPause(paused) to every live script, as the OS pausing the app would.</summary>
         public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
