@@ -68,13 +68,16 @@ public static class Scene
         bank.txtBanner.transform.SetParent(ribbon.transform, false);
         var row = Resources.Load<GameObject>("InApp").GetComponent<DisplayInApp>();
         row.txtBanner.transform.SetParent(row.imgBanner.transform, false);
-        // The story's bubbles: each text and header in its panel, each answer text in its button, and the typed answer an InputField showing textAskDialogInputField.
+        // The story's bubbles: each text in its panel, each name on its header, each answer text in its button, and the typed answer an InputField showing textAskDialogInputField.
         var play = scene.GetComponentInChildren<GamePlayScreen>(true);
         foreach (var (panel, parts) in new (Component, Component[])[] {
             (play.narrativePanel, new Component[] { play.textNarrativeTextTyper }),
-            (play.npcPanel, new Component[] { play.textNPCMiddleTextTyper, play.textNPCHeader, play.imageNPCHeaderBackground, play.imageNPCVoiceTriangle }),
-            (play.mePanel, new Component[] { play.mePanelText, play.mePanelTextTyper, play.mePanelHeaderBackground, play.mePanelHeaderText }),
-            (play.mePanelThoughts, new Component[] { play.mePanelThoughtsText, play.mePanelThoughtsTextTyper, play.mePanelThoughtsHeaderBackground, play.mePanelThoughtsHeaderText }),
+            (play.npcPanel, new Component[] { play.textNPCMiddleTextTyper, play.imageNPCHeaderBackground, play.imageNPCVoiceTriangle }),
+            (play.imageNPCHeaderBackground, new Component[] { play.textNPCHeader }),
+            (play.mePanel, new Component[] { play.mePanelText, play.mePanelTextTyper, play.mePanelHeaderBackground }),
+            (play.mePanelHeaderBackground, new Component[] { play.mePanelHeaderText }),
+            (play.mePanelThoughts, new Component[] { play.mePanelThoughtsText, play.mePanelThoughtsTextTyper, play.mePanelThoughtsHeaderBackground }),
+            (play.mePanelThoughtsHeaderBackground, new Component[] { play.mePanelThoughtsHeaderText }),
             (play.inputBoxPanel, new Component[] { play.textAskDialogBoxHeader, play.textAskDialogInputField, play.textAskDialogInputPlaceholder }) })
             foreach (var part in parts) part.transform.SetParent(panel.transform, false);
         for (int i = 0; i < play.answerObj.Length; i++)

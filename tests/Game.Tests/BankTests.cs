@@ -55,11 +55,12 @@ public class BankTests : GameTest
         }
     }
 
+    /// <summary>The steps reported for this avatar's purchases of a product, sorted (the reports travel in parallel).</summary>
     string[] Reports(string productId)
     {
         string id = Me.Id.ToString();
         lock (Fixture.Server.State.Lock)
-            return Fixture.Server.State.IapReports.Where(r => r["avatar"] == id && r["product_id"] == productId).Select(r => r["state"]).ToArray();
+            return Fixture.Server.State.IapReports.Where(r => r["avatar"] == id && r["product_id"] == productId).Select(r => r["state"]).OrderBy(r => r).ToArray();
     }
 
     static string PendingFile => Path.Combine(Application.persistentDataPath, "IAP.txt");
@@ -186,7 +187,7 @@ public class BankTests : GameTest
         Run(0.5f);
         Assert.False(InAppPurchaseScreen.instance.fireworks.activeSelf);
         RunUntil(() => Reports("energy_pack_large").Length == 3);
-        Assert.Equal(new[] { "init", "validated", "completed" }, Reports("energy_pack_large"));
+        Assert.Equal(new[] { "completed", "init", "validated" }, Reports("energy_pack_large"));
 
         // The same token again, through a row: the server calls it a duplicate.
         Tap("DisplayInApp#1.InAppPurchaseClickEvent");

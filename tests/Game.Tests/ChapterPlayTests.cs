@@ -8,9 +8,10 @@ using Welsano;
 using Welsano.Audio;
 using Xunit;
 
-public class ChapterPlayTests : GameTest
+/// <summary>Plays chapters as a guest; the server stand-in can put the guest on any step.</summary>
+public abstract class ChapterTest : GameTest
 {
-    public ChapterPlayTests(GameFixture fixture) : base(fixture) { }
+    protected ChapterTest(GameFixture fixture) : base(fixture) { }
 
     protected static void PlayAsGuest()
     {
@@ -53,6 +54,11 @@ public class ChapterPlayTests : GameTest
         Shows(firstText);
         Run(0.6f);
     }
+}
+
+public class ChapterPlayTests : ChapterTest
+{
+    public ChapterPlayTests(GameFixture fixture) : base(fixture) { }
 
     [Fact]
     public void PlayShowsTheTitleCardWhileTheAssetsLoadThenTheFirstStep()

@@ -194,8 +194,7 @@ public class FreeRewardsTests : GameTest
         StartChapterOneAndReachItsEnd();
         int premium = Avatar.EnergyPremium;
         Tap("EndOfChapter.OnYesClickEvent");
-        RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
-        Assert.Contains("txtMessage: Well done! Your reward has been added.", ScreenText);
+        RunUntil(() => ScreenText.Contains("txtMessage: Well done! Your reward has been added."));
         Assert.Equal(premium + 2, Avatar.EnergyPremium);
         Assert.Equal((premium + 2).ToString(), MenuScreen.instance.txtEnergyPremium.text);
         Tap("PopupScreen.OkayClickEvent");

@@ -49,8 +49,12 @@ public abstract class GameTest
         var data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Application.SetPersistentDataPath(data);
-        // A fresh ads SDK: no video or handler left loaded by the last test's scene.
+        // Fresh SDKs, as a new process has them: no video, purchase, tag or profile left by the last test.
         GoogleMobileAds.Api.AdsStandIn.Reset();
+        UnityEngine.Purchasing.StandInStore.Reset();
+        OneSignal.StandInReset();
+        GooglePlayGames.PlayGamesPlatform.StandInReset();
+        Facebook.Unity.StandInProfile.Reset();
         Restart();
     }
 
