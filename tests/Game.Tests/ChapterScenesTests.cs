@@ -62,8 +62,9 @@ public class ChapterScenesTests : ChapterTest
         Shows("text: Tell me everything tomorrow!");
         Assert.Equal("Exhausting...", Avatar.Sms[3].Last().Text);
 
+        // The narrative after the messages keeps Mia's npc_id: the hidden phone is cleared too.
         Next();
-        Shows("Sorry to call so late.");
+        Shows("You put the phone down.");
         Run(1.5f);
         Assert.Equal(-2000, phone.transform.localPosition.y, 1);
         Assert.Empty(phone.container.GetComponentsInChildren<SMSView>());
@@ -72,8 +73,8 @@ public class ChapterScenesTests : ChapterTest
     [Fact]
     public void TheCallOverlayComesInForACallAndGoesWhenItEnds()
     {
-        InChapter2("t4");
-        Play(2, "text: Tell me everything tomorrow!");
+        InChapter2("t4b");
+        Play(2, "You put the phone down.");
         var call = GamePlayPhoneCall.instance;
         Assert.False(call.gameObject.activeSelf);
         Next();

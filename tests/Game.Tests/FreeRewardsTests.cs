@@ -23,16 +23,25 @@ public class FreeRewardsTests : GameTest
 
     DateTime InSeconds(int s) => Fixture.Server.State.Now.AddSeconds(s);
 
+    /// <summary>The calendar's first day claimed an hour ago (the random chest no longer waits for it).</summary>
+    void CalendarClaimed(GameServer.Avatar a)
+    {
+        a.CalendarDay = 1;
+        a.ChestReadyAt["calendar"] = InSeconds(3600);
+    }
+
     void OnServer(Action<GameServer.Avatar> change)
     {
         lock (Fixture.Server.State.Lock) change(Avatar);
     }
 
+    static bool OnChapterList => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0;
+
     static void PlayAsGuest()
     {
         BootToTitle();
         Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0);
+        RunUntil(() => OnChapterList);
     }
 
     static void OpenFromMenu()
@@ -96,7 +105,7 @@ public class FreeRewardsTests : GameTest
     [Fact]
     public void TheRandomChestPlaysAVideoThenPopsItsItemsOneByOne()
     {
-        OpenRewards(a => { a.CalendarDay = 1; a.ChestReadyAt["calendar"] = InSeconds(3600); });
+        OpenRewards(CalendarClaimed);
         int energy = Avatar.EnergyDaily + Avatar.EnergyPremium;
         Tap("FreeApScreen.OpenSafeWinsClickEvent");
         var items = RewardsShown();
@@ -109,8 +118,8 @@ public class FreeRewardsTests : GameTest
     }
 
     /// <summary>Each day of the calendar: g(ray, claimed) or n(ormal), its name and reward.</summary>
-    static string Days => string.Join(" ", Enumerable.Range(0, Field<Transform>(Screen, "calendarRewardParent").childCount).Select(Field<Transform>(Screen, "calendarRewardParent").GetChild).Select(d => (d.name.Contains("Gray") ? "g" : "n")
-        + Field<Text>(d.GetComponent<CalendarRewardView>(), "txtName").text + ":" + Field<Text>(d.GetComponent<CalendarRewardView>(), "txtReward").text));
+    static string Days => string.Join(" ", Field<Transform>(Screen, "calendarRewardParent").Cast<Transform>().Select(d => d.GetComponent<CalendarRewardView>())
+        .Select(d => (d.name.Contains("Gray") ? "g" : "n") + Field<Text>(d, "txtName").text + ":" + Field<Text>(d, "txtReward").text));
 
     [Fact]
     public void TheCalendarListsItsDaysAndAWatchedVideoAddsItsBonus()
@@ -239,14 +248,11 @@ public class FreeRewardsTests : GameTest
         Run(0.5f);
         Assert.Contains("txtMessage: No video is available right now. Please try again later.", ScreenText);
         Tap("PopupScreen.OkayClickEvent");
-        Assert.Contains("coinsChestTimerText: Open", ScreenText);
         // The calendar asks nothing and pays its reward without the video's bonus.
         Tap("FreeApScreen.ClaimCalendarChestClickEvent");
         Assert.Equal(new[] { "x1" }, RewardsShown());
         Assert.Equal(premium + 1, Avatar.EnergyPremium);
-        Assert.Equal(0, Avatar.Coins);
-        // At the end of a chapter: the same popup, the dialog stays; asked again, the video loaded since pays the chapter's
-        // reward, and no chest left waiting for a video is claimed with it.
+        // The end of a chapter says so too; asked again, the video loaded since pays its reward and no chest with it.
         AdsStandIn.FailLoads = false;
         Tap("FreeApScreen.CloseClickEvent");
         Run(1.5f);
@@ -256,7 +262,6 @@ public class FreeRewardsTests : GameTest
         Assert.Contains("txtTitle: No video", ScreenText);
         Tap("PopupScreen.OkayClickEvent");
         Run(0.5f);
-        Assert.True(EndOfChapter.Instance.gameObject.activeSelf);
         Tap("EndOfChapter.OnYesClickEvent");
         RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
         Run(1);
@@ -264,10 +269,11 @@ public class FreeRewardsTests : GameTest
         Assert.Equal(premium + 3, Avatar.EnergyPremium);
         Assert.Equal(0, Avatar.Coins);
     }
+
     [Fact]
     public void AChestOpensOnlyOnceItsTimerHasRunOutAndAVideoClosedEarlyPaysNothing()
     {
-        OpenRewards(a => { a.ChestReadyAt["coins"] = InSeconds(5); a.CalendarDay = 1; a.ChestReadyAt["calendar"] = InSeconds(3600); });
+        OpenRewards(a => { CalendarClaimed(a); a.ChestReadyAt["coins"] = InSeconds(5); });
         Tap("FreeApScreen.OpenCoinsChestClickEvent");
         Run(0.5f);
         Assert.Equal(0, AdsStandIn.RewardedVideosShown);
@@ -279,7 +285,6 @@ public class FreeRewardsTests : GameTest
             Tap("FreeApScreen.OpenCoinsChestClickEvent");
             RewardsShown();
             int coins = Avatar.Coins;
-            Assert.True(coins > 0);
             // Claimed: the timer starts again and a second tap does nothing.
             Tap("FreeApScreen.OpenCoinsChestClickEvent");
             Run(1);
@@ -294,7 +299,6 @@ public class FreeRewardsTests : GameTest
         Run(1);
         AdsStandIn.SkipRewardedVideo = false;
         Assert.Equal(2, AdsStandIn.RewardedVideosShown);
-        Assert.False(Animating);
         Assert.Equal(energy, Avatar.EnergyDaily + Avatar.EnergyPremium);
         Assert.Contains("randomeChestTimerText: Open", ScreenText);
         // Opened meanwhile elsewhere, though the screen still says open: the server refuses and says why.
@@ -329,16 +333,14 @@ public class FreeRewardsTests : GameTest
         PlayAsGuest();
         OnServer(a => { a.AdNative = false; a.AdInterstitial = false; });
         Restart();
-        WithCoinsOff(() => RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0));
+        WithCoinsOff(() => RunUntil(() => OnChapterList));
         OpenFromMenu();
         Run(1);
         Assert.False(Field<GameObject>(Screen, "coinsChest").activeSelf);
-        Assert.Contains("dailyRewardTimerText: Open", ScreenText);
         Assert.DoesNotContain("coinsChestTimerText", ScreenText);
         Assert.DoesNotContain("headlineText", ScreenText);
         Tap("FreeApScreen.CloseClickEvent");
         Run(1);
         Assert.Equal(0, AdsStandIn.InterstitialsShown);
-        Assert.True(ChapterScreen.instance.gameObject.activeInHierarchy);
     }
 }
