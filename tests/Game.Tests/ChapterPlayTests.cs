@@ -186,9 +186,8 @@ public class ChapterPlayTests : ChapterTest
         RunUntil(() => EndOfChapter.Instance.gameObject.activeSelf);
         Tap("EndOfChapter.OnListOfChapters");
         RunUntil(() => ChapterScreen.instance.gameObject.activeSelf);
-        Run(2);
-        var tiles = Object.FindObjectsOfType<DisplayChapter>().Where(t => t.gameObject.activeInHierarchy).ToArray();
-        Assert.False(tiles[1].imgLock.activeSelf);
+        // The list reloads from the server: the second tile comes back unlocked.
+        RunUntil(() => Object.FindObjectsOfType<DisplayChapter>().Where(t => t.gameObject.activeInHierarchy).Count(t => !t.imgLock.activeSelf) == 2);
     }
 
     [Fact]
@@ -200,8 +199,7 @@ public class ChapterPlayTests : ChapterTest
         Shows("I'm Lucas.");
         Key(KeyCode.Escape);
         RunUntil(() => ChapterScreen.instance.gameObject.activeSelf);
-        Run(2);
-        Assert.True(Object.FindObjectsOfType<DisplayChapter>().First(t => t.gameObject.activeInHierarchy).btnReload.gameObject.activeSelf);
+        RunUntil(() => Object.FindObjectsOfType<DisplayChapter>().Any(t => t.gameObject.activeInHierarchy && t.btnReload.gameObject.activeSelf));
         Tap("DisplayChapter#1.ReloadClickEvent");
         Run(0.5f);
         Assert.Contains("Restart this chapter from the beginning?", ScreenText);

@@ -53,8 +53,6 @@ namespace DG.Tweening
             TweenManager.Remove(this);
         }
 
-        public bool IsActive() => !killed;
-
         /// <summary>Advances a top-level tween by dt; returns true when it has finished.</summary>
         internal bool Advance(float dt)
         {

@@ -53,7 +53,5 @@ namespace GoogleMobileAds.Api.Mediation.UnityAds
     /// <summary>Imported by the game, nothing of it called.</summary>
     public static class UnityAds
     {
-        public static bool? GdprConsent { get; private set; }
-        public static void SetGDPRConsentMetaData(bool consent) => GdprConsent = consent;
     }
 }

@@ -28,13 +28,6 @@ public class OneSignal
 
     public static void SendTag(string tagName, string tagValue) => s_Tags[tagName] = tagValue;
 
-    public static void SendTags(IDictionary<string, string> tags)
-    {
-        foreach (var kv in tags) s_Tags[kv.Key] = kv.Value;
-    }
-
-    public static void DeleteTag(string key) => s_Tags.Remove(key);
-
     /// <summary>Test hook: the user opens a notification carrying this data. Delivered now when OneSignal is initialized, else at EndInit.</summary>
     public static void StandInOpenNotification(Dictionary<string, object> additionalData, string title = null, string body = null)
     {

@@ -23,10 +23,6 @@ namespace RedBlueGames.Tools.TextTyper
 
         /// <summary>Raised when the whole text is shown (at the end of typing or on Skip).</summary>
         public UnityEvent PrintCompleted => printCompleted;
-        /// <summary>Raised with each character as it appears.</summary>
-        public CharacterPrintedEvent CharacterPrinted => characterPrinted;
-
-        public bool IsTyping => typing;
 
         Text TextComponent => GetComponent<Text>();
 

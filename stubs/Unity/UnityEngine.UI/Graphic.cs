@@ -11,7 +11,6 @@ namespace UnityEngine.UI
         Material m_Material;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public bool raycastTarget { get; set; } = true;
 
         /// <summary>The material set, else the shared default UI material.</summary>
         public virtual Material material
@@ -35,9 +34,6 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The nearest Canvas among this object and its parents.</summary>
-        public Canvas canvas => GetComponentInParent<Canvas>();
-
         /// <summary>Sets the renderer's alpha at once: nothing is drawn, so no fade is shown.</summary>
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
 
@@ -46,6 +42,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 }

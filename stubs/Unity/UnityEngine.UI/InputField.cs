@@ -22,16 +22,7 @@ namespace UnityEngine.UI
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ShowText(); } }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public ContentType contentType { get; set; } = ContentType.Standard;
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public bool isFocused => m_Focused;
-
-        /// <summary>Longest text kept (0: no limit); a shorter limit cuts the text at once.</summary>
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text; }
-        }
 
         /// <summary>Setting a different text (cut to characterLimit) shows it and raises onValueChanged.</summary>
         public string text
@@ -54,16 +45,6 @@ namespace UnityEngine.UI
             if (m_TextComponent != null)
                 m_TextComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string('*', m_Text.Length) : m_Text;
             if (m_Placeholder != null) m_Placeholder.enabled = m_Text.Length == 0;
-        }
-
-        public void ActivateInputField() => m_Focused = true;
-
-        /// <summary>Ending the edit of a focused field raises onEndEdit with the text.</summary>
-        public void DeactivateInputField()
-        {
-            if (!m_Focused) return;
-            m_Focused = false;
-            m_OnEndEdit.Invoke(m_Text);
         }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public Vector2 velocity { get; set; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public Vector2 normalizedPosition
         {
@@ -34,13 +33,6 @@ namespace UnityEngine.UI
         {
             get => m_NormalizedPosition.y;
             set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value);
-        }
-
-        /// <summary>0 is the left, 1 the right.</summary>
-        public float horizontalNormalizedPosition
-        {
-            get => m_NormalizedPosition.x;
-            set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y);
         }
 
         public void StopMovement() => velocity = Vector2.zero;

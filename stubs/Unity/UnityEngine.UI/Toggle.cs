@@ -16,8 +16,6 @@ namespace UnityEngine.UI
         [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
         ToggleGroup m_Group;
 
-        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
         public bool isOn { get => m_IsOn; set => Set(value, true); }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
@@ -95,13 +93,5 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() => Members().Any(t => t.isOn);
 
         public IEnumerable<Toggle> ActiveToggles() => Members().Where(t => t.isOn).ToArray();
-
-        public void SetAllTogglesOff()
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in Members().ToArray()) t.isOn = false;
-            m_AllowSwitchOff = old;
-        }
     }
 }

@@ -81,7 +81,6 @@ namespace UnityEngine.Purchasing
         public string transactionID { get; internal set; }
         /// <summary>Unity IAP's unified receipt (JSON with Store, TransactionID, Payload); null without a purchase.</summary>
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 
         internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
@@ -95,10 +94,8 @@ namespace UnityEngine.Purchasing
     {
         readonly List<Product> list;
         internal ProductCollection(List<Product> list) { this.list = list; }
-        public Product[] all => list.ToArray();
         /// <summary>Null for an id that was not configured.</summary>
         public Product WithID(string id) => list.FirstOrDefault(p => p.definition.id == id);
-        public Product WithStoreSpecificID(string id) => list.FirstOrDefault(p => p.definition.storeSpecificId == id);
     }
 
     public class PurchaseEventArgs
@@ -138,8 +135,6 @@ namespace UnityEngine.Purchasing
 
         /// <summary>Product ids passed to InitiatePurchase, in order.</summary>
         public static IReadOnlyList<string> Purchases => s_Purchases.ToArray();
-        /// <summary>Product ids passed to ConfirmPendingPurchase, in order.</summary>
-        public static IReadOnlyList<string> Confirmed => s_Confirmed.ToArray();
 
         /// <summary>Sets what the store reports for a product; products without an entry cost "$0.99" (USD 0.99).</summary>
         public static void SetPrice(string productId, string localizedPriceString, string isoCurrencyCode, decimal localizedPrice)

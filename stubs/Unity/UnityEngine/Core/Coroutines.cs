@@ -15,8 +15,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     // Unity's own rule: a custom instruction is an enumerator that keeps the coroutine waiting while keepWaiting.
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -31,30 +29,6 @@ namespace UnityEngine
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_End = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_End < 0f) m_End = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_End;
-                if (!wait) m_End = -1f;
-                return wait;
-            }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction

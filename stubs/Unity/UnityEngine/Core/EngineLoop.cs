@@ -130,15 +130,6 @@ namespace UnityEngine
         /// <summary>Moves the pointer (Input.mousePosition) to a screen position, held down on `pressedOn` (which gets OnMouseDrag every frame) or, when null, released.</summary>
         public static void MovePointer(Vector3 screenPosition, GameObject pressedOn) { Input.mousePosition = screenPosition; s_Dragged = pressedOn; }
 
-        /// <summary>Sends OnApplicationPause(paused) to every live script, as the OS pausing the app would.</summary>
-        public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
-
-        /// <summary>Sends OnApplicationFocus(focus) to every live script.</summary>
-        public static void SendApplicationFocus(bool focus) => Broadcast("OnApplicationFocus", focus);
-
-        /// <summary>Sends OnApplicationQuit to every live script.</summary>
-        public static void SendApplicationQuit() => Broadcast("OnApplicationQuit", null);
-
         static void Broadcast(string message, object value)
         {
             foreach (var go in AllObjects)
@@ -279,9 +270,6 @@ namespace UnityEngine
                 if (ReferenceEquals(e.Target, target) && (name == null || e.Name == name)) e.Cancelled = true;
             s_Invokes.RemoveAll(e => e.Cancelled);
         }
-
-        internal static bool IsInvoking(MonoBehaviour target, string name)
-            => s_Invokes.Any(e => !e.Cancelled && ReferenceEquals(e.Target, target) && (name == null || e.Name == name));
 
         // Due invokes fire even while their object is inactive or the script disabled.
         static void RunInvokes()

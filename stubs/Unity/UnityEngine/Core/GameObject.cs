@@ -34,7 +34,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public bool activeSelf => m_ActiveSelf;
 
         // Inside a prefab asset nothing is active; otherwise active when it and all its parents are.
@@ -126,23 +125,9 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => FindOrAdd(type);
 
-        public Component GetComponent(string type) => ComponentList.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = (T)(object)Find(typeof(T));
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => ComponentList.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
 
-        public Component[] GetComponents(Type type) => ComponentList.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
@@ -159,29 +144,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
             => SelfAndDescendants(includeInactive).SelectMany(go => go.ComponentList.Where(c => !c.m_Destroyed).OfType<T>()).ToArray();
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-            => SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
-
-        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.Find(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         // Depth first, the object itself first; inactive branches are skipped unless asked for.
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -209,41 +171,8 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var go in SelfAndDescendants(true).ToArray())
-                go.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = m_Transform; t != null; t = t.parent)
-                t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
-        // ---- static lookups ----------------------------------------------------------------
-
-        // By name, or by a path "A/B/C" from a root; active objects only.
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (name.Contains('/'))
-            {
-                var parts = name.Trim('/').Split('/');
-                foreach (var root in EngineLoop.AllObjects.Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
-                {
-                    var t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            return EngineLoop.AllObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
-
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.AllObjects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.AllObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 }

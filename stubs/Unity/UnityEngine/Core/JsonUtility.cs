@@ -101,14 +101,6 @@ namespace UnityEngine
             return Overwrite(json, obj);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (objectToOverwrite.GetType().IsValueType) throw new ArgumentException("objectToOverwrite must be a reference type");
-            if (string.IsNullOrWhiteSpace(json)) return;
-            Overwrite(json, objectToOverwrite);
-        }
-
         static object Overwrite(string json, object target)
         {
             JToken token;

@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => m_InstanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override int GetHashCode() => m_InstanceId;
@@ -83,12 +81,6 @@ namespace UnityEngine
             if (!IsNull(target)) target.m_DontDestroyOnLoad = true;
         }
 
-        // ---- lookup ------------------------------------------------------------------------
-
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         public static Object[] FindObjectsOfType(Type type)
@@ -113,24 +105,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
             => (T)SceneBuilder.Clone(original, parent, worldPositionStays, null, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => (T)SceneBuilder.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)SceneBuilder.Clone(original, parent, true, position, rotation);
-
         public static Object Instantiate(Object original) => SceneBuilder.Clone(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => SceneBuilder.Clone(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-            => SceneBuilder.Clone(original, parent, instantiateInWorldSpace, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-            => SceneBuilder.Clone(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => SceneBuilder.Clone(original, parent, true, position, rotation);
 
         // Shallow copy used when cloning assets (sprites, textures, materials).
         internal Object CloneAsset()

@@ -13,17 +13,9 @@ namespace UnityEngine
 
         public static float time => (float)s_Time;
         public static float deltaTime { get; private set; }
-        public static float unscaledTime => (float)s_UnscaledTime;
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-        // Counted by the frame loop too, so runs are repeatable.
-        public static float realtimeSinceStartup => unscaledTime;
         public static float fixedTime => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledTime => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Math.Max(0f, value); }
 
         internal static void Advance(float dt)
@@ -80,18 +72,7 @@ namespace UnityEngine
 
         // A pressed key is down, held and released within its one frame.
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKey(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
-        public static bool anyKeyDown => s_Down.Count > 0;
-        public static bool anyKey => s_Down.Count > 0;
-
-        public static bool GetMouseButtonDown(int button) => s_Down.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButton(int button) => s_Down.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => s_Down.Contains(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition { get; internal set; }
-        public static int touchCount => 0;
-        public static bool multiTouchEnabled { get; set; }
     }
 
     public enum ScreenOrientation
@@ -103,28 +84,18 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
-        public static float dpi => 420f;
         public static bool fullScreen { get; set; } = true;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; }
         public static bool autorotateToLandscapeLeft { get; set; }
         public static bool autorotateToLandscapeRight { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static Rect safeArea => new Rect(0, 0, width, height);
 
         public static void SetResolution(int w, int h, bool full)
         {
             width = w; height = h; fullScreen = full;
         }
     }
-
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16
-    }
-
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
@@ -156,27 +127,10 @@ namespace UnityEngine
             s_PersistentDataPath = path;
             PlayerPrefs.ClearCache();
         }
-
-        public static string temporaryCachePath
-        {
-            get { var p = Path.Combine(Path.GetTempPath(), "unity-standin", "cache"); Directory.CreateDirectory(p); return p; }
-        }
-
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
         public static string version { get; set; } = Environment.GetEnvironmentVariable("UNITY_APP_VERSION") ?? "1.0.0";
         public static string identifier { get; set; } = Environment.GetEnvironmentVariable("UNITY_APP_IDENTIFIER") ?? "com.example.storygame";
-        public static string productName { get; set; } = "StoryGame";
-        public static string companyName { get; set; } = "Example";
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void Quit() => Quit(0);
 
@@ -189,25 +143,15 @@ namespace UnityEngine
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-
     public static class SystemInfo
     {
         public static string deviceModel => "Stand-in Phone";
-        public static string deviceName => "stand-in";
         public static string operatingSystem => "Android OS (stand-in on " + Environment.OSVersion + ")";
-        public static string deviceUniqueIdentifier => "standin-" + Environment.MachineName.ToLowerInvariant();
-        public static DeviceType deviceType => DeviceType.Handheld;
-        public static int systemMemorySize => 4096;
-        public static string graphicsDeviceName => "none";
-        public static string processorType => Environment.Is64BitProcess ? "x64" : "x86";
     }
 
     public static class Debug
     {
         static readonly object s_Lock = new object();
-
-        public static bool isDebugBuild => true;
 
         static string Text(object message)
         {
@@ -223,13 +167,8 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, "", Text(message));
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, "Warning: ", Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, "Error: ", Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 
         // One line: the exception and where it was thrown.
         public static void LogException(Exception exception)
@@ -238,14 +177,5 @@ namespace UnityEngine
             var where = (exception.StackTrace ?? "").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "";
             Write(LogType.Exception, "Exception: ", Text(exception.GetType().Name + ": " + exception.Message + (where.Length > 0 ? " " + where : "")), exception.StackTrace ?? "");
         }
-
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", ""); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, "Assertion failed: ", Text(message)); }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void Break() { }
     }
 }

@@ -57,14 +57,11 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Set(key, new JValue(value));
-        public static void SetFloat(string key, float value) => Set(key, new JValue(value));
         public static void SetString(string key, string value) => Set(key, new JValue(value ?? ""));
 
         // A key of another type reads as the default, as Unity's does.
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key) is JValue v && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key) is JValue v && v.Type == JTokenType.Float ? (float)v : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key) is JValue v && v.Type == JTokenType.String ? (string)v : defaultValue;
 
@@ -73,11 +70,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             lock (s_Lock) { if (Values.Remove(key)) Write(); }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (s_Lock) { Values.Clear(); Write(); }
         }
 
         public static void Save()

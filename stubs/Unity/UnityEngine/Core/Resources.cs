@@ -25,15 +25,7 @@ namespace UnityEngine
         }
 
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.LongLength;
         public override string ToString() => text;
-    }
-
-    public class ResourceRequest
-    {
-        public Object asset { get; internal set; }
-        public bool isDone => true;
-        public float progress => 1f;
     }
 
     /// <summary>
@@ -82,32 +74,6 @@ namespace UnityEngine
             var loaded = LoadFile(path, systemTypeInstance);
             if (loaded != null) s_Cache[key] = loaded;
             return loaded;
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load<T>(path) };
-
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
-        public static Object[] LoadAll(string path, Type type)
-        {
-            var dir = Path.Combine(RootPath, (path ?? "").Replace('\\', '/').Trim('/'));
-            if (!Directory.Exists(dir)) return new Object[0];
-            var names = Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
-                .Where(f => !f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-                .Select(f => Path.GetRelativePath(RootPath, f).Replace('\\', '/'))
-                .Select(f => f.Substring(0, f.Length - Path.GetExtension(f).Length))
-                .Distinct().OrderBy(f => f, StringComparer.Ordinal);
-            return names.Select(n => Load(n, type)).Where(o => o != null).ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-
-        public static ResourceRequest UnloadUnusedAssets()
-        {
-            foreach (var k in s_Cache.Where(kv => kv.Value == null).Select(kv => kv.Key).ToArray()) s_Cache.Remove(k);
-            return new ResourceRequest();
         }
 
         static string Find(string path, string[] exts)

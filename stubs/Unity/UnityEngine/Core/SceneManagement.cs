@@ -7,16 +7,11 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => true;
-        public bool IsValid() => true;
     }
 
     public static class SceneManager
     {
         static Scene s_Active = new Scene { name = "Scene", buildIndex = 0 };
-
-        public static int sceneCount => 1;
-        public static Scene GetActiveScene() => s_Active;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Debug.Log("SceneManager.LoadScene: " + sceneName);

@@ -32,7 +32,6 @@ namespace UnityEngine
         public float progress => isDone ? 1f : 0f;
         public string error => isDone ? m_Error : null;
         public byte[] bytes => isDone && m_Bytes != null ? m_Bytes : new byte[0];
-        public int bytesDownloaded => bytes.Length;
         public string text
         {
             get
@@ -50,8 +49,6 @@ namespace UnityEngine
                 return m_Texture;
             }
         }
-
-        public AudioClip GetAudioClip(bool threeD, bool stream) => GetAudioClip(threeD, stream, default(AudioType));
 
         // The sound is not decoded: a blank clip named after the file.
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
@@ -87,9 +84,6 @@ namespace UnityEngine
             }
             finally { m_Finished = true; }
         }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
 
         public void Dispose() { }
     }

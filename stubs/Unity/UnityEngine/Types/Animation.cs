@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => m_Parameters[name] = value;
         public bool GetBool(string name) => m_Parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetTrigger(string name) => m_Parameters[name] = true;
 
         public void Play(string stateName) => currentState = stateName ?? "";
     }
@@ -26,6 +25,5 @@ namespace UnityEngine
         /// <summary>Plays the default clip; it runs until Stop as no clip length is known.</summary>
         public bool Play() { m_Playing = ""; return true; }
         public bool Play(string animation) { m_Playing = animation ?? ""; return true; }
-        public void Stop() => m_Playing = null;
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
 
         /// <summary>
@@ -55,24 +54,8 @@ namespace UnityEngine
 
         public void Stop() { m_Playing = false; m_PausedAt = -1f; }
 
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            m_PausedAt = Time.time - m_StartedAt;
-            m_Playing = false;
-        }
-
-        public void UnPause()
-        {
-            if (m_PausedAt < 0f) return;
-            m_StartedAt = Time.time - m_PausedAt;
-            m_PausedAt = -1f;
-            m_Playing = true;
-        }
-
         /// <summary>A one-shot plays over the source without changing its state; there is no device, so nothing is kept.</summary>
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 }
 
@@ -82,6 +65,5 @@ namespace UnityEngine.Audio
     // this one type makes the namespace exist.
     public class AudioMixerGroup : Object
     {
-        AudioMixerGroup() { }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -31,16 +30,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Nothing is drawn: the target (if any) is cleared to the background colour.</summary>
-        public void Render()
-        {
-            if (targetTexture == null) return;
-            targetTexture.Create();
-            Color32 bg = backgroundColor;
-            var px = targetTexture.Pixels;
-            for (int i = 0; i < px.Length; i++) px[i] = bg;
-        }
-
         // Half the visible height and width at distance z in front of the camera.
         Vector2 HalfExtents(float z)
         {
@@ -56,16 +45,6 @@ namespace UnityEngine
             float ny = pixelHeight > 0 ? position.y / pixelHeight * 2f - 1f : 0f;
             var local = new Vector3(nx * half.x, ny * half.y, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        /// <summary>World space to screen pixels, z the distance in front of the camera.</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            var half = HalfExtents(local.z);
-            float nx = half.x != 0f ? local.x / half.x : 0f;
-            float ny = half.y != 0f ? local.y / half.y : 0f;
-            return new Vector3((nx + 1f) * 0.5f * pixelWidth, (ny + 1f) * 0.5f * pixelHeight, local.z);
         }
     }
 }

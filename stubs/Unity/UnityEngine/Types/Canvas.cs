@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
 
         /// <summary>Layout is not computed, so there is nothing to bring up to date.</summary>
         public static void ForceUpdateCanvases() { }
@@ -19,7 +18,6 @@ namespace UnityEngine
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 
@@ -28,8 +26,5 @@ namespace UnityEngine
         Color m_Color = Color.white;
 
         public void SetAlpha(float alpha) { var c = m_Color; c.a = alpha; m_Color = c; }
-        public float GetAlpha() => m_Color.a;
-        public void SetColor(Color color) => m_Color = color;
-        public Color GetColor() => m_Color;
     }
 }

@@ -3,12 +3,10 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
-        public Vector3 center { get; set; }
     }
 }

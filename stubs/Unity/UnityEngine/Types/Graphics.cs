@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) => Blit(source, dest, null, -1);
 
-        public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest, mat, -1);
-
         /// <summary>
         /// Copies source into dest and leaves dest active. A material whose shader name says "Transparent" draws
         /// source over dest by its alpha; other materials copy (their effect is not computed). A null dest is the

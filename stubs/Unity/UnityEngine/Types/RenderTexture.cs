@@ -34,15 +34,11 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsCreated() => m_Created;
-
         public void Release()
         {
             m_Pixels = null;
             m_Created = false;
         }
-
-        public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
 

@@ -5,17 +5,6 @@ namespace UnityEngine
 {
     public static class ScreenCapture
     {
-        /// <summary>Writes a blank Screen.width x Screen.height PNG; a relative name is put under persistentDataPath, as on a phone.</summary>
-        public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
-
-        public static void CaptureScreenshot(string filename, int superSize)
-        {
-            var tex = CaptureScreenshotAsTexture(superSize);
-            string path = Path.IsPathRooted(filename) ? filename : Path.Combine(Application.persistentDataPath, filename);
-            var dir = Path.GetDirectoryName(path);
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllBytes(path, tex.EncodeToPNG());
-        }
 
         public static Texture2D CaptureScreenshotAsTexture() => CaptureScreenshotAsTexture(1);
 

@@ -44,7 +44,6 @@ namespace UnityEngine
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
         public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
         public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
-        public static void ShowLeaderboardUI() => Active.ShowLeaderboardUI();
 
         // No social service: sign-in and reports fail.
         sealed class NoPlatform : ISocialPlatform, ILocalUser

@@ -22,12 +22,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => Pixels.Length == 0 ? new Color(0, 0, 0, 0) : (Color)Pixels[Index(x, y)];
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            Pixels[y * m_Width + x] = color;
-        }
-
         public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -40,8 +34,6 @@ namespace UnityEngine
                     result[j * blockWidth + i] = px[(y + j) * m_Width + x + i];
             return result;
         }
-
-        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
 
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
 
@@ -57,15 +49,6 @@ namespace UnityEngine
                     px[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
         }
 
-        public void SetPixels32(Color32[] colors) => SetPixels32(colors, 0);
-
-        public void SetPixels32(Color32[] colors, int miplevel)
-        {
-            if (colors == null) throw new ArgumentNullException(nameof(colors));
-            if (colors.Length < m_Width * m_Height) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, Pixels, m_Width * m_Height);
-        }
-
         void CheckBlock(int x, int y, int w, int h)
         {
             if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > m_Width || y + h > m_Height)
@@ -73,11 +56,6 @@ namespace UnityEngine
         }
 
         public void Apply() => m_ApplyCount++;
-        public void Apply(bool updateMipmaps) => Apply();
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => Apply();
-
-        /// <summary>Reads a block of the active RenderTexture (blank when none is active) into this texture at (destX, destY).</summary>
-        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
