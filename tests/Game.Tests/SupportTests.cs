@@ -45,8 +45,11 @@ public class SupportTests : GameTest
         lock (Fixture.Server.State.Lock) return Fixture.Server.State.Accounts.First(a => a.Avatar.Id == id).Avatar;
     }
 
-    Func<System.Collections.Generic.Dictionary<string, string>> MessagesOf(GameServer.Avatar avatar)
-        => () => { lock (Fixture.Server.State.Lock) return Fixture.Server.State.ContactMessages.LastOrDefault(m => m["avatar"] == avatar.Id.ToString()); };
+    /// <summary>The last message the server recorded from this avatar.</summary>
+    System.Collections.Generic.Dictionary<string, string> LastMessage(GameServer.Avatar avatar)
+    {
+        lock (Fixture.Server.State.Lock) return Fixture.Server.State.ContactMessages.LastOrDefault(m => m["avatar"] == avatar.Id.ToString());
+    }
 
     static void OpenSupportPage(int row)
     {
@@ -84,7 +87,7 @@ public class SupportTests : GameTest
         Tap("SupportSubScreen.PostQueryToServerClickEvent");
         RunUntil(() => ScreenText.Contains("[PopupScreen]"));
         Assert.Contains("txtTitle: Support\n  txtMessage: Thank you for your message, we will answer you at me@example.com.", ScreenText);
-        var sent = MessagesOf(avatar)();
+        var sent = LastMessage(avatar);
         Assert.Equal(("contact", "1", "Hello, I love the story."), (sent["kind"], sent["contact_category_id"], sent["message"]));
         Tap("PopupScreen.OkayClickEvent");
         Run(0.5f);
@@ -106,13 +109,13 @@ public class SupportTests : GameTest
             Assert.Contains("errorMessage: Please enter a valid e-mail.", ScreenText);
         }
         Run(1);
-        Assert.Null(MessagesOf(avatar)());
+        Assert.Null(LastMessage(avatar));
         Type("SupportSubScreen.inputFieldEmail", "me.too@mail.example.org");
         Type("SupportSubScreen.inputFieldMessage", "The energy I bought is missing.");
         Tap("SupportSubScreen.PostQueryToServerClickEvent");
         RunUntil(() => ScreenText.Contains("[PopupScreen]"));
         Assert.Contains("we have received your report", ScreenText);
-        var sent = MessagesOf(avatar)();
+        var sent = LastMessage(avatar);
         Assert.Equal(("report", "1", "0", "me.too@mail.example.org"), (sent["kind"], sent["report_category_id"], sent["contact_category_id"], sent["email"]));
     }
 
