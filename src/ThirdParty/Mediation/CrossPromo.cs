@@ -16,12 +16,12 @@ namespace ThirdParty.Mediation
     /// </summary>
     internal static class CrossPromo
     {
-        public static string BackgroundKey(PromoteWelsanoGames.Item item)
+        public static string BackgroundKey(ChaptersGroupResponse.Item item)
         {
             return "promote_ui_back_" + Path.GetFileName(item.asset.src);
         }
 
-        public static string LogoKey(PromoteWelsanoGames.Item item)
+        public static string LogoKey(ChaptersGroupResponse.Item item)
         {
             return "promote_ui_logo_" + Path.GetFileName(item.logo);
         }
@@ -30,7 +30,7 @@ namespace ThirdParty.Mediation
         /// Calls done with the promoted game once its pictures are cached, or with null when
         /// there is nothing to show.
         /// </summary>
-        public static void LoadPromotion(Action<PromoteWelsanoGames.Item> done)
+        public static void LoadPromotion(Action<ChaptersGroupResponse.Item> done)
         {
             if (!GameManager.Instance.getGameData().IsUserLoggedIn())
             {
