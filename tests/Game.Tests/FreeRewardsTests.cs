@@ -313,13 +313,7 @@ public class FreeRewardsTests : GameTest
     static void WithCoinsOff(Action action)
     {
         var original = Resources.RootPath;
-        var copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "Resources");
-        foreach (var file in Directory.GetFiles(original, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(copy, Path.GetRelativePath(original, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
+        var copy = CopyResources();
         var config = Path.Combine(copy, "app_config.json");
         File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "(\"dollars\"\\s*:\\s*\\{\\s*\"enable\"\\s*:\\s*)true", "$1false"));
         Resources.RootPath = copy;

@@ -91,6 +91,19 @@ public abstract class GameTest
 
     protected static string ScreenText => Commands.ScreenText();
 
+    /// <summary>A copy of the game's Resources folder, for a test that edits one of its files.</summary>
+    protected static string CopyResources()
+    {
+        var copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "Resources");
+        foreach (var file in Directory.GetFiles(Resources.RootPath, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(copy, Path.GetRelativePath(Resources.RootPath, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        return copy;
+    }
+
     protected static void Tap(string target, string arg = null) => Commands.Tap(target, arg);
     protected static void Type(string target, string text) => Commands.TypeText(target, text);
     protected static void Key(KeyCode key) { EngineLoop.PressKey(key); Run(0.1f); }

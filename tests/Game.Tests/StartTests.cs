@@ -26,13 +26,7 @@ public class UpdatePromptTests : GameTest
     static void BootWithUpdate(string force)
     {
         var original = Resources.RootPath;
-        var copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "Resources");
-        foreach (var file in Directory.GetFiles(original, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(copy, Path.GetRelativePath(original, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
+        var copy = CopyResources();
         var config = Path.Combine(copy, "app_config.json");
         File.WriteAllText(config, File.ReadAllText(config).Replace("\"updateRequired\": \"\"", "\"updateRequired\": \"true\"").Replace("\"updateForce\": \"false\"", "\"updateForce\": \"" + force + "\""));
         Resources.RootPath = copy;
