@@ -126,40 +126,14 @@ namespace UnityEngine
             return null;
         }
 
-        // The texture has the image's real size; the pixels are decoded when Texture2D.LoadImage can.
+        // Texture2D.LoadImage gives the texture the image's real size and decodes the pixels when it can.
         internal static Texture2D LoadTexture(byte[] data, string name)
         {
-            var (w, h) = ImageSize(data);
-            var tex = new Texture2D(Math.Max(w, 1), Math.Max(h, 1));
+            var tex = new Texture2D(1, 1);
             try { tex.LoadImage(data); }
             catch (Exception) { }
-            if (w > 0 && (tex.width != w || tex.height != h)) tex = new Texture2D(w, h);
             tex.name = name;
             return tex;
         }
-
-        // Width and height from a PNG IHDR or a JPEG SOF header; (0, 0) when unknown.
-        internal static (int, int) ImageSize(byte[] d)
-        {
-            if (d == null) return (0, 0);
-            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-                return (BigEndian(d, 16), BigEndian(d, 20));
-            if (d.Length > 4 && d[0] == 0xFF && d[1] == 0xD8)
-            {
-                int i = 2;
-                while (i + 9 < d.Length)
-                {
-                    if (d[i] != 0xFF) { i++; continue; }
-                    byte marker = d[i + 1];
-                    int len = (d[i + 2] << 8) | d[i + 3];
-                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                        return ((d[i + 7] << 8) | d[i + 8], (d[i + 5] << 8) | d[i + 6]);
-                    i += 2 + len;
-                }
-            }
-            return (0, 0);
-        }
-
-        static int BigEndian(byte[] d, int o) => (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3];
     }
 }
