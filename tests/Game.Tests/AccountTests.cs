@@ -52,13 +52,6 @@ public class AccountTests : GameTest, IDisposable
         RunUntil(() => Shown(MyAccountScreen.instance) && !Shown(ChapterScreen.instance));
     }
 
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => Shown(ChapterScreen.instance));
-    }
-
     static void GuestToMyAccount()
     {
         PlayAsGuest();

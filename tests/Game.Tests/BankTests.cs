@@ -23,14 +23,6 @@ public class BankTests : GameTest
             typeof(IAPManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     }
 
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0 && ChapterScreen.instance.gameObject.activeInHierarchy);
-        Run(0.5f);
-    }
-
     static void OpenBankFromMenu()
     {
         Tap("MenuScreen.OpenMenuScreen");
@@ -46,19 +38,10 @@ public class BankTests : GameTest
         Tap("Button#" + (buttons.IndexOf(go.GetComponent<Button>()) + 1) + ".OnPointerClick");
     }
 
-    GameServer.Avatar Me
-    {
-        get
-        {
-            int id = GameManager.Instance.getGameData().GetAvatarId();
-            lock (Fixture.Server.State.Lock) return Fixture.Server.State.Accounts.Select(a => a.Avatar).First(a => a != null && a.Id == id);
-        }
-    }
-
     /// <summary>The steps reported for this avatar's purchases of a product, sorted (the reports travel in parallel).</summary>
     string[] Reports(string productId)
     {
-        string id = Me.Id.ToString();
+        string id = Avatar.Id.ToString();
         lock (Fixture.Server.State.Lock)
             return Fixture.Server.State.IapReports.Where(r => r["avatar"] == id && r["product_id"] == productId).Select(r => r["state"]).OrderBy(r => r).ToArray();
     }
@@ -147,7 +130,7 @@ public class BankTests : GameTest
         Assert.Equal(new[] { "init" }, Reports("energy_pack_large"));
         Assert.Equal(new[] { "init" }, Reports("energy_pack_small"));
         Assert.Equal(new[] { "energy_pack_large", "energy_pack_small" }, StandInStore.Purchases);
-        Assert.Equal(10, Me.EnergyPremium);
+        Assert.Equal(10, Avatar.EnergyPremium);
         Assert.Equal("", Pending);
     }
 
@@ -163,7 +146,7 @@ public class BankTests : GameTest
         Assert.False(LoadingPanel.instance.gameObject.activeSelf);
         RunUntil(() => Reports("energy_pack_large").Length == 2);
         Assert.Equal(new[] { "init", "validation_error" }, Reports("energy_pack_large"));
-        Assert.Equal(10, Me.EnergyPremium);
+        Assert.Equal(10, Avatar.EnergyPremium);
         Assert.Equal("", Pending);
     }
 
@@ -180,7 +163,7 @@ public class BankTests : GameTest
         Assert.Contains("Thank you!", ScreenText);
         Assert.Contains("You received 90 PAs.", ScreenText);
         Assert.Equal("", Pending);
-        Assert.Equal(100, Me.EnergyPremium);
+        Assert.Equal(100, Avatar.EnergyPremium);
         Assert.Equal("100", MenuScreen.instance.txtEnergyPremium.text);
         Assert.True(InAppPurchaseScreen.instance.fireworks.activeSelf);
         Tap("PopupScreen.OkayClickEvent");
@@ -195,7 +178,7 @@ public class BankTests : GameTest
         RunUntil(() => !LoadingPanel.instance.gameObject.activeSelf);
         Run(1);
         Assert.False(PopupScreen.Instance.gameObject.activeSelf);
-        Assert.Equal(100, Me.EnergyPremium);
+        Assert.Equal(100, Avatar.EnergyPremium);
         Assert.Equal("", Pending);
     }
 
@@ -214,11 +197,11 @@ public class BankTests : GameTest
         }
         finally { Fixture.StartServer(); }
         Assert.Contains(token, Pending);
-        Assert.Equal(10, Me.EnergyPremium);
+        Assert.Equal(10, Avatar.EnergyPremium);
         Tap("NetErrorPopupScreen.OkayClickEvent");
         RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
         Assert.Contains("You received 90 PAs.", ScreenText);
-        Assert.Equal(100, Me.EnergyPremium);
+        Assert.Equal(100, Avatar.EnergyPremium);
         Assert.Equal("", Pending);
     }
 
@@ -232,7 +215,7 @@ public class BankTests : GameTest
         FreshStore();
         RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
         Assert.Contains("You received 35 PAs.", ScreenText);
-        Assert.Equal(45, Me.EnergyPremium);
+        Assert.Equal(45, Avatar.EnergyPremium);
         RunUntil(() => Pending == "");
     }
 }

@@ -8,14 +8,6 @@ public class ChapterListTests : GameTest
 {
     public ChapterListTests(GameFixture fixture) : base(fixture) { }
 
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => Object.FindObjectsOfType<DisplayChapter>().Length > 0 && ChapterScreen.instance.gameObject.activeInHierarchy);
-        Run(0.5f);
-    }
-
     static DisplayChapter[] Tiles => Object.FindObjectsOfType<DisplayChapter>().Where(t => t.gameObject.activeInHierarchy).ToArray();
 
     [Fact]

@@ -13,19 +13,6 @@ public abstract class ChapterTest : GameTest
 {
     protected ChapterTest(GameFixture fixture) : base(fixture) { }
 
-    protected static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => Object.FindObjectsOfType<DisplayChapter>().Length > 0 && ChapterScreen.instance.gameObject.activeInHierarchy);
-        Run(0.5f);
-    }
-
-    protected Avatar Avatar
-    {
-        get { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens[GameManager.Instance.getGameData().AuthToken].Avatar; }
-    }
-
     /// <summary>Puts the guest on a step of a chapter (and the given chapters completed), as if played there before.</summary>
     protected void At(int chapter, string step, params int[] completed)
     {

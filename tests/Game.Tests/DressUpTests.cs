@@ -30,18 +30,9 @@ public class DressUpTests : GameTest, IDisposable
 
     static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
-    GameServer.Avatar Avatar => Fixture.Server.State.Accounts.Select(a => a.Avatar).First(a => a.Id == GameManager.Instance.getGameData().GetAvatarId());
-
     void OnServer(Action<GameServer.Avatar> change)
     {
         lock (Fixture.Server.State.Lock) change(Avatar);
-    }
-
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0);
     }
 
     static void WaitForShop()
@@ -255,6 +246,9 @@ public class DressUpTests : GameTest, IDisposable
         TapItem(2);
         Tap("DressUpScreen.CloseClickEvent");
         Run(1.5f);
+        // The story takes its input back 0.15 s after the server's reply to the outfit's save.
+        RunUntil(() => !LoadingPanel.instance.gameObject.activeSelf);
+        Run(0.5f);
         Assert.False(Shop.gameObject.activeSelf);
         Assert.True(GamePlayScreen.Instance.gameObject.activeInHierarchy);
         Assert.False(ChapterScreen.instance.gameObject.activeInHierarchy);

@@ -19,8 +19,6 @@ public class FreeRewardsTests : GameTest
 
     static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
-    GameServer.Avatar Avatar => Fixture.Server.State.Accounts.Select(a => a.Avatar).First(a => a.Id == GameManager.Instance.getGameData().GetAvatarId());
-
     DateTime InSeconds(int s) => Fixture.Server.State.Now.AddSeconds(s);
 
     /// <summary>The calendar's first day claimed an hour ago (the random chest no longer waits for it).</summary>
@@ -36,13 +34,6 @@ public class FreeRewardsTests : GameTest
     }
 
     static bool OnChapterList => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0;
-
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => OnChapterList);
-    }
 
     static void OpenFromMenu()
     {

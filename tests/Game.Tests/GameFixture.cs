@@ -113,4 +113,19 @@ public abstract class GameTest
     {
         RunUntil(() => TitleScreen.instance != null && TitleScreen.instance.gameObject.activeInHierarchy && !SplashScreen.instance.gameObject.activeInHierarchy);
     }
+
+    /// <summary>The server's avatar of the logged-in player.</summary>
+    protected GameServer.Avatar Avatar
+    {
+        get { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens[Welsano.GameManager.Instance.getGameData().AuthToken].Avatar; }
+    }
+
+    /// <summary>Plays as a guest from the title and waits for the chapter list with its tiles.</summary>
+    protected static void PlayAsGuest()
+    {
+        BootToTitle();
+        Tap("TitleScreen.PlayNowClickEvent");
+        RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0);
+        Run(0.5f);
+    }
 }

@@ -50,14 +50,6 @@ public class PlatformTests : GameTest, IDisposable
         ConfigValues.SetValue(null, null);
     }
 
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && UnityEngine.Object.FindObjectsOfType<DisplayChapter>().Length > 0);
-        Run(0.5f);
-    }
-
     static void PlayChapterOne()
     {
         Tap("DisplayChapter#1.PlayButtonClickEvent");

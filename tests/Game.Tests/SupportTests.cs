@@ -10,13 +10,6 @@ public class SupportTests : GameTest
 {
     public SupportTests(GameFixture fixture) : base(fixture) { }
 
-    static void PlayAsGuest()
-    {
-        BootToTitle();
-        Tap("TitleScreen.PlayNowClickEvent");
-        ChapterListShown();
-    }
-
     static void ChapterListShown() => RunUntil(() => ChapterScreen.instance.gameObject.activeSelf && !LoadingPanel.instance.gameObject.activeSelf);
 
     /// <summary>Closes the game and starts it again on the same data folder, as a player would: it opens on the chapter list.</summary>
@@ -37,12 +30,6 @@ public class SupportTests : GameTest
         try { action(); }
         finally { Console.SetOut(stdout); }
         return log.ToString();
-    }
-
-    GameServer.Avatar ServerAvatar()
-    {
-        int id = Welsano.GameManager.Instance.getGameData().GetAvatarId();
-        lock (Fixture.Server.State.Lock) return Fixture.Server.State.Accounts.First(a => a.Avatar.Id == id).Avatar;
     }
 
     /// <summary>The last message the server recorded from this avatar.</summary>
@@ -79,7 +66,7 @@ public class SupportTests : GameTest
     public void AContactMessageIsAnsweredAndClearsTheForm()
     {
         PlayAsGuest();
-        var avatar = ServerAvatar();
+        var avatar = Avatar;
         OpenSupportPage(5);
         Assert.Contains("txtTitle: Contact us", ScreenText);
         Type("SupportSubScreen.inputFieldEmail", "me@example.com");
@@ -98,7 +85,7 @@ public class SupportTests : GameTest
     public void TheFormChecksTheEmailAndAReportSendsTheReportCategory()
     {
         PlayAsGuest();
-        var avatar = ServerAvatar();
+        var avatar = Avatar;
         OpenSupportPage(3);
         Tap("SupportSubScreen.PostQueryToServerClickEvent");
         Assert.Contains("errorMessage: Please enter your e-mail.", ScreenText);
@@ -134,7 +121,7 @@ public class SupportTests : GameTest
         Tap("PicturePageScreen.CloseClickEvent");
         Run(1);
 
-        var avatar = ServerAvatar();
+        var avatar = Avatar;
         lock (Fixture.Server.State.Lock) avatar.Pictures.Add("picture_team.png");
         Tap("ChapterScreen.MenuClickEvent");
         Run(0.5f);
