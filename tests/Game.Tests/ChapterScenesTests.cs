@@ -30,9 +30,6 @@ public class ChapterScenesTests : ChapterTest
         lock (Fixture.Server.State.Lock) Avatar.Chapters[2].Step = step;
     }
 
-    static T Field<T>(object owner, string name) =>
-        (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
-
     static bool Shown(GameObject effect) => effect.activeInHierarchy;
 
     /// <summary>Waits for the step's text and for its filters to be switched.</summary>

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts.DressUp;
 using GoogleMobileAds.Api;
 using UnityEngine;
@@ -27,8 +26,6 @@ public class DressUpTests : GameTest, IDisposable
     }
 
     static DressUpScreen Shop => DressUpScreen.instance;
-
-    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
     void OnServer(Action<GameServer.Avatar> change)
     {

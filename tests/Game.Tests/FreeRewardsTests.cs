@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using GoogleMobileAds.Api;
 using UnityEngine;
@@ -16,8 +15,6 @@ public class FreeRewardsTests : GameTest
     public FreeRewardsTests(GameFixture fixture) : base(fixture) { }
 
     static FreeApScreen Screen => FreeApScreen.instance;
-
-    static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
 
     DateTime InSeconds(int s) => Fixture.Server.State.Now.AddSeconds(s);
 

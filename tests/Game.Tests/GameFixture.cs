@@ -114,6 +114,9 @@ public abstract class GameTest
         RunUntil(() => TitleScreen.instance != null && TitleScreen.instance.gameObject.activeInHierarchy && !SplashScreen.instance.gameObject.activeInHierarchy);
     }
 
+    /// <summary>A field of a screen, public or private.</summary>
+    protected static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+
     /// <summary>The server's avatar of the logged-in player.</summary>
     protected GameServer.Avatar Avatar
     {

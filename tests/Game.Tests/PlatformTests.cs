@@ -64,8 +64,6 @@ public class PlatformTests : GameTest, IDisposable
 
     static bool Shown(Component screen) => screen.gameObject.activeInHierarchy;
 
-    static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-
     static void AssertColor(Color e, Color a) => Assert.True(Math.Abs(e.r - a.r) + Math.Abs(e.g - a.g) + Math.Abs(e.b - a.b) + Math.Abs(e.a - a.a) < 0.02f, "expected " + e + ", got " + a);
 
     static void AssertNear(Vector3 expected, Vector3 actual) => Assert.True(expected == actual, "expected " + expected + ", got " + actual);

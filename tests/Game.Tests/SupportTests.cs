@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,9 +14,7 @@ public class SupportTests : GameTest
     /// <summary>Closes the game and starts it again on the same data folder, as a player would: it opens on the chapter list.</summary>
     static void Relaunch()
     {
-        foreach (var f in typeof(ActionEvents).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-            f.SetValue(null, null);
-        Scene.Load();
+        Restart();
         Run(1);
         ChapterListShown();
     }
