@@ -104,6 +104,9 @@ public static class Scene
             foreach (var particles in effects as ParticleSystem[] ?? new[] { (ParticleSystem)effects }) particles.transform.SetParent(parent.transform, false);
         }
         var sms = scene.GetComponentInChildren<GamePlayPhoneSMS>(true);
+        // The phones sit in the story screen (its phonePanel and callPhonePanel), so leaving a story hides them with it.
+        sms.transform.SetParent(play.phonePanel.transform, false);
+        scene.GetComponentInChildren<GamePlayPhoneCall>(true).transform.SetParent(play.callPhonePanel.transform, false);
         for (int i = 0; i < sms.objAnswers.Length; i++) sms.objAnswersText[i].transform.SetParent(sms.objAnswers[i].transform, false);
         // The free rewards screen: the calendar's bonus text sits in its row (the code hides the row, two levels above the text);
         // the native ad prefab holds NativeAdView and its NativeAdViewAdmob, which finds the canvas and camera tagged UICanvas and UICamera.

@@ -124,6 +124,12 @@ public class ChapterScreen : MonoBehaviour
         GameManager.SetRotationAuto();
         isOpenChildObject = false;
 
+        // The title loads them for a user saved on the device; a log-in in this session has not.
+        if (value != GameManager.GAMESTATE_TITLE && loadedAvatarId != GameManager.Instance.getGameData().GetAvatarId())
+        {
+            GameManager.Instance.LoadOurGamesAndPictureData();
+        }
+
         LoadChapterList();
 
         RateUs.SharedInstance.ShowRateUsOnDayBasis();

@@ -119,9 +119,8 @@ public class SignupWelsanoAccount : MonoBehaviour
 
             if (GameManager.Instance.getGameData().SetLoggedState(rootObject))
             {
-                // Energy is zeroed here, whereas the Facebook path takes the values from the
-                // session.
-                GameManager.Instance.getGameData().UpdateEnergyInfo(0, 0, 0);
+                GameManager.Instance.getGameData().UpdateEnergyInfo(
+                    rootObject.session.avatar.energy_daily, rootObject.session.avatar.energy_premium, rootObject.session.avatar.coins);
                 MyAccountScreen.instance.EnableDisableObject(true);
                 MyAccountScreen.instance.CustomInit();
                 EnableDisableObject(false);

@@ -82,12 +82,13 @@ public static partial class Endpoints
             };
         });
 
-        // Credits a store purchase once per purchase token.
+        // Credits a store purchase once per purchase token, and only one the store knows as paid.
         s.Auth("POST", "bank/purchase", c =>
         {
             string productId = c.Field("productId"), token = c.Field("purchaseToken");
             var pack = c.Content.Bank.FirstOrDefault(p => p.id == productId) ?? throw new Refused("Unknown product " + productId + ".");
             if (token == "") throw new Refused("The purchase has no token.");
+            if (!c.State.PaidTokens.Contains(token)) throw new Refused("The store has no payment for this purchase.");
             bool duplicate = c.State.Purchases.Contains(token);
             int reward = pack.reward + pack.bonus;
             if (!duplicate)

@@ -63,6 +63,7 @@ public class ServerState
     public readonly List<Dictionary<string, string>> ContactMessages = new();
     public readonly List<Dictionary<string, string>> IapReports = new();
     public readonly List<string> Purchases = new();
+    public readonly HashSet<string> PaidTokens = new();   // the store's paid purchase tokens: only an in-process test marks one
     public TimeSpan ClockOffset = TimeSpan.Zero;   // tests move the clock forward to run timers out
     public int FailingRequests;                     // tests make the next requests fail with a server error
     private int nextId = 1000;

@@ -160,6 +160,7 @@ public class AccountTests : GameTest, IDisposable
         Assert.Contains("E-mail: <b>" + email + "</b>", MyAccountScreen.instance.textMyInformation.text);
         Assert.Equal(guestAvatar, Data.GetAvatarId());
         Assert.False(Data.IsGuestUser);
+        Assert.Equal(new[] { "5/5", "10" }, new[] { MenuScreen.instance.txtEnergy.text, MenuScreen.instance.txtEnergyPremium.text });
         lock (Fixture.Server.State.Lock) Assert.Equal("Ann", Fixture.Server.State.FindByEmail(email).Avatar.Username);
     }
 

@@ -15,7 +15,7 @@ public class BankTests : GameTest
 {
     public BankTests(GameFixture fixture) : base(fixture) { FreshStore(); }
 
-    /// <summary>A fresh process: the store stand-in unpaid with default prices, and IAPManager's store not yet initialized.</summary>
+    /// <summary>A fresh process: the store stand-in unpaid, and IAPManager's store not yet initialized.</summary>
     static void FreshStore()
     {
         StandInStore.Reset();
@@ -52,13 +52,11 @@ public class BankTests : GameTest
     [Fact]
     public void TheBankListsTheServersPacksWithTheStorePrices()
     {
-        StandInStore.SetPrice("energy_pack_small", "1,99 €", "EUR", 1.99m);
-        StandInStore.SetPrice("energy_pack_large", "9,99 €", "EUR", 9.99m);
         PlayAsGuest();
         OpenBankFromMenu();
         var rows = InAppPurchaseScreen.instance.bankDataParent.GetComponentsInChildren<DisplayInApp>();
         Assert.Equal(new[] { "Handful of energy", "Bag of energy", "Vault of energy" }, rows.Select(r => r.txtName.text));
-        Assert.Equal(new[] { "1,99 €", "$0.99", "$0.99" }, rows.Select(r => r.txtPurchaseAmount.text));
+        Assert.Equal(new[] { "1,99 €", "4,99 €", "19,99 €" }, rows.Select(r => r.txtPurchaseAmount.text));
         Assert.False(rows[0].imgBanner.gameObject.activeInHierarchy);
         Assert.True(rows[1].txtBanner.gameObject.activeInHierarchy);
         Assert.Equal("+5", rows[1].txtBanner.text);
@@ -155,7 +153,7 @@ public class BankTests : GameTest
     {
         PlayAsGuest();
         OpenBankFromMenu();
-        string token = "token-" + Guid.NewGuid().ToString("N");
+        string token = PaidToken();
         Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
         IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", token, "GPA.1");
         Assert.Equal("energy_pack_large " + token + " GPA.1" + Environment.NewLine, Pending);
@@ -187,7 +185,7 @@ public class BankTests : GameTest
     {
         PlayAsGuest();
         OpenBankFromMenu();
-        string token = "token-" + Guid.NewGuid().ToString("N");
+        string token = PaidToken();
         Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
         Fixture.StopServer();
         try
@@ -209,7 +207,7 @@ public class BankTests : GameTest
     public void APendingReceiptIsSentAgainWhenTheBankLoadsAndCreditedOnce()
     {
         PlayAsGuest();
-        string line = "energy_pack_medium token-" + Guid.NewGuid().ToString("N") + " GPA.2" + Environment.NewLine;
+        string line = "energy_pack_medium " + PaidToken() + " GPA.2" + Environment.NewLine;
         File.WriteAllText(PendingFile, line + line);
         Restart();
         FreshStore();

@@ -93,10 +93,15 @@ public class ChapterListTests : GameTest
     {
         BootToTitle();
         int reports = Fixture.Server.State.ErrorReports.Count;
-        lock (Fixture.Server.State.Lock) Fixture.Server.State.FailingRequests = 4;
-        Tap("TitleScreen.PlayNowClickEvent");
-        RunUntil(() => NetErrorPopupScreen.Instance.gameObject.activeSelf);
-        RunUntil(() => Fixture.Server.State.ErrorReports.Count > reports);
+        // Every request fails until the retry popup and the error report are in, whatever else is in flight.
+        lock (Fixture.Server.State.Lock) Fixture.Server.State.FailingRequests = int.MaxValue;
+        try
+        {
+            Tap("TitleScreen.PlayNowClickEvent");
+            RunUntil(() => NetErrorPopupScreen.Instance.gameObject.activeSelf);
+            RunUntil(() => Fixture.Server.State.ErrorReports.Count > reports);
+        }
+        finally { lock (Fixture.Server.State.Lock) Fixture.Server.State.FailingRequests = 0; }
         Assert.Contains("Status Code: 500", Fixture.Server.State.ErrorReports.Last());
     }
 }

@@ -68,6 +68,16 @@ public class ChapterScenesTests : ChapterTest
     }
 
     [Fact]
+    public void LeavingTheStoryAtThePhoneTakesThePhoneWithIt()
+    {
+        InChapter2("t2");
+        Play(2, "text: Hey Sam! How was the first day?");
+        Key(KeyCode.Escape);
+        RunUntil(() => ChapterScreen.instance.gameObject.activeSelf);
+        Assert.DoesNotContain("Hey Sam!", ScreenText);
+    }
+
+    [Fact]
     public void TheCallOverlayComesInForACallAndGoesWhenItEnds()
     {
         InChapter2("t4b");

@@ -123,6 +123,14 @@ public abstract class GameTest
         get { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens[Welsano.GameManager.Instance.getGameData().AuthToken].Avatar; }
     }
 
+    /// <summary>A purchase token the store has taken payment for.</summary>
+    protected string PaidToken()
+    {
+        string token = "token-" + Guid.NewGuid().ToString("N");
+        lock (Fixture.Server.State.Lock) Fixture.Server.State.PaidTokens.Add(token);
+        return token;
+    }
+
     /// <summary>Plays as a guest from the title and waits for the chapter list with its tiles.</summary>
     protected static void PlayAsGuest()
     {

@@ -193,7 +193,7 @@ public class PlatformTests : GameTest, IDisposable
         Tap("MenuScreen.BankClickEvent");
         Run(1);
         Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
-        IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", "token-" + Guid.NewGuid().ToString("N"), "GPA.12");
+        IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", PaidToken(), "GPA.12");
         RunUntil(() => AnalyticsManager.TrackedEvents.Skip(before).Any(e => e.name == "iap_purchase"));
         var events = AnalyticsManager.TrackedEvents.Skip(before).Select(e => e.name + ": " + e.content).ToList();
         Assert.Equal(new[] { "bank: ", "tap_iap_product: IAP Best Product {energy_pack_large}", "iap_purchase: energy_pack_large 9.99 EUR" }, events);

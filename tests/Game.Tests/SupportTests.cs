@@ -133,7 +133,6 @@ public class SupportTests : GameTest
     public void OurGamesShowTheStudiosGamesAndOpenTheirStorePage()
     {
         PlayAsGuest();
-        Relaunch();
         Tap("OurGamesScreen.OpenOurScreen");
         RunUntil(() => UnityEngine.Object.FindObjectsOfType<DisplayOurGame>().Count(g => g.imgGameLogo.sprite != null) == 2);
         var screen = ScreenText;

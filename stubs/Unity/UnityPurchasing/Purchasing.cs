@@ -1,4 +1,5 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initializes the builder's products on a later frame and answers every purchase unpaid unless a test set it paid.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that initializes the builder's products on a later frame at the prices of its catalogue (catalogue.tsv)
+// and answers every purchase unpaid unless a test set it paid.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -82,11 +83,12 @@ namespace UnityEngine.Purchasing
         /// <summary>Unity IAP's unified receipt (JSON with Store, TransactionID, Payload); null without a purchase.</summary>
         public string receipt { get; internal set; }
 
+        /// <summary>A product the store does not sell (no metadata) is unavailable, with an empty price.</summary>
         internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
-            this.metadata = metadata;
-            availableToPurchase = true;
+            this.metadata = metadata ?? new ProductMetadata("", "", "", "", 0m);
+            availableToPurchase = metadata != null;
         }
     }
 
@@ -125,7 +127,10 @@ namespace UnityEngine.Purchasing
     /// </summary>
     public static class StandInStore
     {
-        static readonly Dictionary<string, ProductMetadata> s_Prices = new Dictionary<string, ProductMetadata>();
+        /// <summary>The store's catalogue: product id, local price string, ISO currency and price, tab-separated.</summary>
+        static readonly Dictionary<string, ProductMetadata> s_Prices = new System.IO.StreamReader(typeof(StandInStore).Assembly.GetManifestResourceStream("catalogue.tsv"))
+            .ReadToEnd().Split('\n').Where(l => l.Trim() != "").Select(l => l.TrimEnd('\r').Split('\t'))
+            .ToDictionary(f => f[0], f => new ProductMetadata(f[1], f[0], "", f[2], decimal.Parse(f[3], CultureInfo.InvariantCulture)));
         static readonly List<string> s_Confirmed = new List<string>();
         static readonly List<string> s_Purchases = new List<string>();
         static int s_Order;
@@ -136,20 +141,15 @@ namespace UnityEngine.Purchasing
         /// <summary>Product ids passed to InitiatePurchase, in order.</summary>
         public static IReadOnlyList<string> Purchases => s_Purchases.ToArray();
 
-        /// <summary>Sets what the store reports for a product; products without an entry cost "$0.99" (USD 0.99).</summary>
-        public static void SetPrice(string productId, string localizedPriceString, string isoCurrencyCode, decimal localizedPrice)
-            => s_Prices[productId] = new ProductMetadata(localizedPriceString, productId, "", isoCurrencyCode, localizedPrice);
-
         public static void Reset()
         {
             Paid = false;
-            s_Prices.Clear();
             s_Confirmed.Clear();
             s_Purchases.Clear();
         }
 
         internal static ProductMetadata MetadataFor(string id)
-            => s_Prices.TryGetValue(id, out var m) ? m : new ProductMetadata("$0.99", id, "", "USD", 0.99m);
+            => s_Prices.GetValueOrDefault(id);
 
         internal sealed class Extensions : IExtensionProvider { }
 
