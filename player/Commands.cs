@@ -66,7 +66,7 @@ public static class Commands
         var comp = Find(target, out member);
         var value = Member(comp, member, out owner);
         // A screen may hold the Text an InputField shows instead of the field: that field.
-        var input = value as InputField ?? EngineLoop.AllObjects.SelectMany(go => go.GetComponents<InputField>()).FirstOrDefault(f => value is Text && f.textComponent == value);
+        var input = value as InputField ?? EngineLoop.AllObjects.SelectMany(go => go.GetComponents<InputField>()).FirstOrDefault(f => value is Text && (object)f.textComponent == value);
         if (input == null) throw new ArgumentException(target + " is not an InputField");
         input.text = text;
         if (input.onEndEdit != null) input.onEndEdit.Invoke(text);

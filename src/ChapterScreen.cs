@@ -33,8 +33,6 @@ public class ChapterScreen : MonoBehaviour
 
     [SerializeField]
     private RectTransform canvasRectTransform;
-    [SerializeField]
-    private ScrollRect scroll;
 
     public Transform chapterDataParent;
     public Image bg;
@@ -55,11 +53,6 @@ public class ChapterScreen : MonoBehaviour
     /// to them.
     /// </summary>
     bool isOpenChildObject;
-
-    /// <summary>
-    /// Each request gets a new number, so only the answer to the latest one fills the list.
-    /// </summary>
-    int loadCounter;
 
     /// <summary>
     /// The avatar whose chapters are shown; -1 when the list is empty.
@@ -137,8 +130,6 @@ public class ChapterScreen : MonoBehaviour
 
     void LoadChapterList()
     {
-        loadCounter++;
-        int requestNumber = loadCounter;
         int avatarId = GameManager.Instance.getGameData().GetAvatarId();
 
         LoadingPanel.instance.EnableDisableObject(true);
@@ -152,9 +143,6 @@ public class ChapterScreen : MonoBehaviour
 
         ClientServerManager.SendServerCall<string>(currentRequest, (response) =>
         {
-            if (requestNumber != loadCounter)
-                return;
-
             var rootObject = JsonUtility.FromJson<ChaptersGroupResponse.RootObject>(response);
 
             if (GameManager.Instance.Response_IsLoggedOut(rootObject))
@@ -167,46 +155,27 @@ public class ChapterScreen : MonoBehaviour
                 return;
             }
 
-            if (rootObject.session != null && rootObject.session.avatar != null)
-            {
-                currentChapterId = rootObject.session.avatar.chapter_id;
-                GameManager.Instance.getGameData().UpdateEnergyInfo(rootObject.session.avatar.energy_daily,
-                    rootObject.session.avatar.energy_premium, rootObject.session.avatar.coins);
-                GameManager.Instance.UpdateSessionAdsData(rootObject.session.ads);
-            }
+            GameManager.Instance.getGameData().UpdateEnergyInfo(rootObject.session.avatar.energy_daily,
+                rootObject.session.avatar.energy_premium, rootObject.session.avatar.coins);
+            GameManager.Instance.UpdateSessionAdsData(rootObject.session.ads);
 
             ResetData();
             loadedAvatarId = avatarId;
 
-            if (rootObject.payload != null)
+            for (int i = 0; i < rootObject.payload.items.Count; i++)
             {
-                if (rootObject.payload.items != null)
-                {
-                    for (int i = 0; i < rootObject.payload.items.Count; i++)
-                    {
-                        if (rootObject.payload.items[i].items != null)
-                        {
-                            chapterDataList.AddRange(rootObject.payload.items[i].items);
-                        }
-                    }
-                }
-
-                if (rootObject.payload.chapter != null && rootObject.payload.chapter.id != 0)
-                {
-                    currentChapterId = rootObject.payload.chapter.id;
-                }
-
-                DisplayPromote(rootObject.payload.promote);
+                chapterDataList.AddRange(rootObject.payload.items[i].items);
             }
 
-            DownloadChapterImages(requestNumber);
+            DisplayPromote(rootObject.payload.promote);
+
+            DownloadChapterImages();
         });
     }
 
     void DisplayPromote(ChaptersGroupResponse.Promote promote)
     {
-        if (promote == null || promote.item == null || promote.item.asset == null || promote.item.store == null
-            || string.IsNullOrEmpty(promote.item.asset.src) || string.IsNullOrEmpty(promote.item.logo))
+        if (string.IsNullOrEmpty(promote.item.asset.src) || string.IsNullOrEmpty(promote.item.logo))
         {
             promoteData = null;
             PromoteGame.instance.EnableDisableObject(false);
@@ -227,7 +196,7 @@ public class ChapterScreen : MonoBehaviour
     /// Fetches the chapter backgrounds into the asset cache, then builds the tiles. A chapter
     /// without an image, or whose image could not be fetched, shows the bundled default.
     /// </summary>
-    void DownloadChapterImages(int requestNumber)
+    void DownloadChapterImages()
     {
         // The request's own loading panel went away with its answer; it stays up until the tiles
         // are built.
@@ -249,9 +218,6 @@ public class ChapterScreen : MonoBehaviour
 
         AssetCache.Instance.EnqueueResAndWait(assets, (success) =>
         {
-            if (requestNumber != loadCounter)
-                return;
-
             if (!success)
             {
                 Debug.Log("ChapterScreen: some chapter images could not be loaded, the default is shown");
@@ -266,7 +232,6 @@ public class ChapterScreen : MonoBehaviour
     void SpawnChapterData()
     {
         Sprite defaultSprite = Resources.Load<Sprite>("Default/chapter-background");
-        int currentIndex = 0;
 
         for (int i = 0; i < chapterDataList.Count; i++)
         {
@@ -283,9 +248,6 @@ public class ChapterScreen : MonoBehaviour
             }
 
             GameObject spawnObject = Spawner.Spawn("DisplayChapter");
-            if (spawnObject == null)
-                continue;
-
             spawnObject.transform.SetParent(chapterDataParent);
             spawnObject.transform.localScale = new Vector3(1f, 1f, 1f);
             spawnObject.transform.localPosition = Vector3.zero;
@@ -293,21 +255,6 @@ public class ChapterScreen : MonoBehaviour
             DisplayChapter displayChapterScript = spawnObject.GetComponent<DisplayChapter>();
             displayChapterScript.DisplayChapterData(i, sprite, chapter);
             spawnObjects.Add(spawnObject);
-
-            if (chapter.id == currentChapterId)
-            {
-                currentIndex = i;
-            }
-        }
-
-        // The list opens on the current chapter: 1 is the top, 0 the bottom.
-        if (chapterDataList.Count > 1)
-        {
-            scroll.verticalNormalizedPosition = 1f - currentIndex / (float)(chapterDataList.Count - 1);
-        }
-        else
-        {
-            scroll.verticalNormalizedPosition = 1f;
         }
     }
 

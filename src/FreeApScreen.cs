@@ -808,15 +808,6 @@ public class FreeApScreen : MonoBehaviour
                                 {
                                     AnalyticsManager.Instance.TrackContentEvent("rewardVideo_start", "At Open Daily Reward Chest");
                                 }
-                                else
-                                {
-                                    MediationManager.Instance.OnRewardedVideoWatchedCompletely -= OnRewardedVideoForDailyRewardCompleted;
-                                    MediationManager.Instance.OnRewardedVideoClosed -= HandleOnRewardedVideoClosedDailyReward;
-
-                                    PopupScreen.Instance.DisplayPopupClickEvent(LocalizationManager.Instance.GetValueForKey("NO_VIDEO_ADS_TITLE", false),
-                                           LocalizationManager.Instance.GetValueForKey("NO_VIDEO_ADS_BODY", false),
-                                           this, true, true);
-                                }
 
                                 AnalyticsManager.Instance.TrackContentEvent("open_daily_reward_chest", "[\"rewardVideo\":true]");
                             }

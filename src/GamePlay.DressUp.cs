@@ -25,11 +25,6 @@ public class GamePlayDressUp : MonoBehaviour
 
     private List<GameObject> spawnAvatarObjects = new List<GameObject>();
 
-    /// <summary>
-    /// Each load gets a new number; clearing also moves it on, so a late answer is dropped.
-    /// </summary>
-    private int loadCounter;
-
     void Awake()
     {
         Instance = this;
@@ -51,20 +46,11 @@ public class GamePlayDressUp : MonoBehaviour
     /// </summary>
     public bool HasFullScreenAvatar()
     {
-        var bigConfig = GameManager.Instance.getGameData().GetBigConfig();
-        if (bigConfig == null || bigConfig.payload == null || bigConfig.payload.game == null
-            || bigConfig.payload.game.ux == null || bigConfig.payload.game.ux.plugins == null
-            || bigConfig.payload.game.ux.plugins.avatar == null)
-        {
-            return false;
-        }
-        return bigConfig.payload.game.ux.plugins.avatar.enable;
+        return GameManager.Instance.getGameData().GetBigConfig().payload.game.ux.plugins.avatar.enable;
     }
 
     public void ClearAvatarObjects()
     {
-        loadCounter++;
-
         for (int i = 0; i < spawnAvatarObjects.Count; i++)
         {
             Spawner.Destroy(spawnAvatarObjects[i]);
@@ -80,18 +66,12 @@ public class GamePlayDressUp : MonoBehaviour
     /// </summary>
     public void LoadCurrentDressing()
     {
-        loadCounter++;
-        int requestNumber = loadCounter;
-
         CSRequestHelper csReq = new CSRequestHelper();
         csReq.Uri = RestApi.getAPI_DressUp_GetItemAvatar();
         csReq.Method = "GET";
         csReq.Headers = GameManager.Instance.getGameData().buildAuthDict();
         ClientServerManager.SendServerCall<string>(csReq, (response) =>
         {
-            if (requestNumber != loadCounter)
-                return;
-
             var obj = JsonUtility.FromJson<Assets.Scripts.poco.DressUpCurrentAvatar.RootObject>(response);
             if (GameManager.Instance.Response_IsLoggedOut(obj)) return;
             if (GameManager.Instance.Response_HasErrors(obj))
@@ -125,7 +105,7 @@ public class GamePlayDressUp : MonoBehaviour
         for (int i = 0; i < payload.bodies.Count; i++)
         {
             var body = payload.bodies[i];
-            if (body.media != null && usedCategories.Add(body.item_category_id))
+            if (usedCategories.Add(body.item_category_id))
             {
                 images.Add(body.media.image);
             }
@@ -133,7 +113,7 @@ public class GamePlayDressUp : MonoBehaviour
         for (int i = 0; i < payload.dressup.Count; i++)
         {
             var cloth = payload.dressup[i];
-            if (cloth.media != null && usedCategories.Add(cloth.item_category_id))
+            if (usedCategories.Add(cloth.item_category_id))
             {
                 images.Add(cloth.media.image);
             }
@@ -142,8 +122,6 @@ public class GamePlayDressUp : MonoBehaviour
         for (int i = 0; i < images.Count; i++)
         {
             GameObject avatarElement = Spawner.Spawn("BodyElement");
-            if (avatarElement == null)
-                continue;
 
             avatarElement.transform.SetParent(avatarParent);
             avatarElement.transform.localScale = new Vector2(scale, scale);
@@ -169,10 +147,9 @@ public class GamePlayDressUp : MonoBehaviour
         if (string.IsNullOrEmpty(imageUrl))
             return;
 
-        int requestNumber = loadCounter;
         AssetCache.Instance.EnqueueOneResAndWait(imageUrl, imageUrl, (success) =>
         {
-            if (!success || requestNumber != loadCounter || layer == null)
+            if (!success || layer == null)
                 return;
 
             layer.sprite = AssetCache.Instance.LoadSprite(imageUrl);

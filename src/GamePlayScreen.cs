@@ -97,7 +97,10 @@ public class GamePlayScreen : MonoBehaviour, IPointerClickHandler
 		wrapper = Assets.Scripts.GamePlay.GameDataWrapper.Instance;
 		GameSceneView.Instance.wrapper = wrapper;
 		GamePlayPhoneSMS.Instance.wrapper = wrapper;
-		foreach (TextTyper typer in new[] { textNarrativeTextTyper, textNPCMiddleTextTyper, mePanelTextTyper, mePanelThoughtsTextTyper }) typer.PrintCompleted.AddListener(OnTypeTextCompleted);
+		textNarrativeTextTyper.PrintCompleted.AddListener(OnTypeTextCompleted);
+		textNPCMiddleTextTyper.PrintCompleted.AddListener(OnTypeTextCompleted);
+		mePanelTextTyper.PrintCompleted.AddListener(OnTypeTextCompleted);
+		mePanelThoughtsTextTyper.PrintCompleted.AddListener(OnTypeTextCompleted);
 		currState = new Assets.Scripts.GamePlay.GamePlayScreenState();
 		prevState = new Assets.Scripts.GamePlay.GamePlayScreenState();
 	}

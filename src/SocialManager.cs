@@ -136,10 +136,6 @@ public class SocialManager
                 }
             });
         }
-        else
-        {
-            AuthenticateUser();
-        }
     }
 
     public void SubmitAchievement(string iOsAchievementID, string androidAchievementID, double progress)
@@ -161,10 +157,6 @@ public class SocialManager
                     OnSubmitAchievement(success, progress);
                 }
             });
-        }
-        else
-        {
-            AuthenticateUser();
         }
     }
 

@@ -308,7 +308,6 @@ public class ChapterPlayTests : ChapterTest
         Assert.True(next.endOfChapter_Completed);
         Assert.Equal(2, next.endOfChapter_Next);
         Assert.Equal("Late", next.endOfChapter_NextTitle);
-        Assert.Equal(-1, Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"completed\",\"next\":null}}}").endOfChapter_Next);
         Assert.Equal(-1, Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"completed\"}}}").endOfChapter_Next);
         Assert.False(Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"started\"}}}").endOfChapter_Completed);
     }

@@ -226,7 +226,7 @@ public class ChapterScenesTests : ChapterTest
         var avatar = GamePlayDressUp.Instance;
         var canvas = Field<CanvasGroup>(avatar, "canvasGroup");
         Assert.Equal(0, canvas.alpha);
-        Assert.Equal(5, avatar.GetComponentsInChildren<Image>().Count(i => i.enabled && i.sprite != null));
+        RunUntil(() => avatar.GetComponentsInChildren<Image>().Count(i => i.enabled && i.sprite != null) == 5);
         Tap("GamePlayScreen.OnInputDataOK");
         Shows("mePanelTextTyper: Nice to meet you");
         Run(1);

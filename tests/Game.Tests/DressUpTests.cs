@@ -38,6 +38,9 @@ public class DressUpTests : GameTest, IDisposable
         Run(1);
     }
 
+    /// <summary>Waits until the shop has closed and the server has answered the outfit's save.</summary>
+    static void WaitForSave() => RunUntil(() => !Shop.gameObject.activeSelf && !LoadingPanel.instance.gameObject.activeSelf);
+
     static void OpenShop(Action beforeOpening = null)
     {
         PlayAsGuest();
@@ -155,13 +158,11 @@ public class DressUpTests : GameTest, IDisposable
         Assert.Contains("txtNo: Cancel", ScreenText);
         Assert.NotNull(Field<Image>(DressUpPopupScreen.instance, "imgIcon").sprite);
         Tap("DressUpPopupScreen.YesClickEvent");
-        RunUntil(() => ItemList == "301o 302wo");
-        Run(1);
-        Assert.Equal("101,201,302,1001,1101", ShopAvatar);
+        RunUntil(() => ItemList == "301o 302wo" && ShopAvatar == "101,201,302,1001,1101");
         Assert.Equal(1, Avatar.EnergyDaily);
         Assert.Equal(10, Avatar.EnergyPremium);
         Tap("DressUpScreen.CloseClickEvent");
-        Run(1.5f);
+        WaitForSave();
         Tap("MenuScreen.OpenMenuScreen");
         Run(0.5f);
         Assert.Contains("txtEnergy: 1/5", ScreenText);
@@ -220,8 +221,7 @@ public class DressUpTests : GameTest, IDisposable
         TapCategory(6);
         TapItem(2);
         Key(KeyCode.Escape);
-        Run(1.5f);
-        Assert.False(Shop.gameObject.activeSelf);
+        WaitForSave();
         Assert.True(ChapterScreen.instance.gameObject.activeInHierarchy);
         Assert.Equal(new[] { 1001, 1102 }, Avatar.Dressup);
         Tap("MenuScreen.DressUpClickEvent");
@@ -242,11 +242,9 @@ public class DressUpTests : GameTest, IDisposable
         TapCategory(4);
         TapItem(2);
         Tap("DressUpScreen.CloseClickEvent");
-        Run(1.5f);
         // The story takes its input back 0.15 s after the server's reply to the outfit's save.
-        RunUntil(() => !LoadingPanel.instance.gameObject.activeSelf);
+        WaitForSave();
         Run(0.5f);
-        Assert.False(Shop.gameObject.activeSelf);
         Assert.True(GamePlayScreen.Instance.gameObject.activeInHierarchy);
         Assert.False(ChapterScreen.instance.gameObject.activeInHierarchy);
         Assert.False(GamePlayScreen.isOpenChildObject);

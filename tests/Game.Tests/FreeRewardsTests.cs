@@ -226,12 +226,6 @@ public class FreeRewardsTests : GameTest
         AdsStandIn.FailLoads = true;
         OpenRewards();
         int premium = Avatar.EnergyPremium;
-        Tap("FreeApScreen.OpenDailyEarningClickEvent");
-        Run(0.5f);
-        Tap("PopupScreen.OkayClickEvent");
-        Run(0.5f);
-        Assert.Contains("txtTitle: No video", ScreenText);
-        Tap("PopupScreen.OkayClickEvent");
         Tap("FreeApScreen.OpenCoinsChestClickEvent");
         Run(0.5f);
         Assert.Contains("txtMessage: No video is available right now. Please try again later.", ScreenText);

@@ -123,6 +123,17 @@ public abstract class GameTest
         get { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens[Welsano.GameManager.Instance.getGameData().AuthToken].Avatar; }
     }
 
+    /// <summary>What the game logs while the action runs.</summary>
+    protected static string Logged(Action action)
+    {
+        var log = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(stdout); }
+        return log.ToString();
+    }
+
     /// <summary>A purchase token the store has taken payment for.</summary>
     protected string PaidToken()
     {

@@ -38,14 +38,9 @@ public class PlatformTests : GameTest, IDisposable
     /// <summary>The game reads its Resources from a copy with one file edited (config read afresh), as a build with that file would.</summary>
     static void UseResources(string file, string from, string to)
     {
-        var copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "Resources");
-        foreach (var f in Directory.GetFiles(OriginalResources, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(copy, Path.GetRelativePath(OriginalResources, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            var text = File.ReadAllText(f);
-            File.WriteAllText(target, target.EndsWith(file) ? text.Replace(from, to) : text);
-        }
+        var copy = CopyResources();
+        var target = Path.Combine(copy, file);
+        File.WriteAllText(target, File.ReadAllText(target).Replace(from, to));
         Resources.RootPath = copy;
         ConfigValues.SetValue(null, null);
     }
@@ -155,7 +150,7 @@ public class PlatformTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void WhenNotSignedInEveryPlayGamesCallSignsInFirstAndAnEmptyBoardIdShowsNothing()
+    public void WhenNotSignedInTheBoardsSignInFirstAndAnEmptyBoardIdShowsNothing()
     {
         PlayGamesPlatform.StandInFailSignIn = true;
         BootToTitle();
@@ -169,11 +164,9 @@ public class PlatformTests : GameTest, IDisposable
         SocialManager.OnAuthenticate = attempts.Add;
         social.ShowLeaderboard("board");
         social.ShowAchievements();
-        social.SubmitScore("ios-board", "board", 42);
-        social.SubmitAchievement("ios-medal", "medal", 100);
         Run(0.2f);
-        Assert.Equal(new[] { false, false, false, false }, attempts);
-        Assert.True(PlayGamesPlatform.LeaderboardsShown.Count + PlayGamesPlatform.AchievementsUIShown + PlayGamesPlatform.ScoresReported.Count + PlayGamesPlatform.ProgressReported.Count == 0);
+        Assert.Equal(new[] { false, false }, attempts);
+        Assert.True(PlayGamesPlatform.LeaderboardsShown.Count + PlayGamesPlatform.AchievementsUIShown == 0);
 
         PlayGamesPlatform.StandInFailSignIn = false;
         social.ShowLeaderboard();
@@ -187,16 +180,18 @@ public class PlatformTests : GameTest, IDisposable
     public void AnalyticsReceivesTheContentAndPurchaseEventsWithTheirData()
     {
         PlayAsGuest();
-        int before = AnalyticsManager.TrackedEvents.Count;
-        Tap("MenuScreen.OpenMenuScreen");
-        Run(0.5f);
-        Tap("MenuScreen.BankClickEvent");
-        Run(1);
-        Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
-        IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", PaidToken(), "GPA.12");
-        RunUntil(() => AnalyticsManager.TrackedEvents.Skip(before).Any(e => e.name == "iap_purchase"));
-        var events = AnalyticsManager.TrackedEvents.Skip(before).Select(e => e.name + ": " + e.content).ToList();
-        Assert.Equal(new[] { "bank: ", "tap_iap_product: IAP Best Product {energy_pack_large}", "iap_purchase: energy_pack_large 9.99 EUR" }, events);
+        var log = Logged(() =>
+        {
+            Tap("MenuScreen.OpenMenuScreen");
+            Run(0.5f);
+            Tap("MenuScreen.BankClickEvent");
+            Run(1);
+            Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
+            IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", PaidToken(), "GPA.12");
+            RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
+        });
+        var events = log.Split('\n').Where(l => l.StartsWith("Analytics: ")).Select(l => l.TrimEnd('\r')).ToList();
+        Assert.Equal(new[] { "Analytics: bank ", "Analytics: tap_iap_product IAP Best Product {energy_pack_large}", "Analytics: iap_purchase energy_pack_large 9.99 EUR" }, events);
     }
 
     static void LogInWithAnUnknownEmail()

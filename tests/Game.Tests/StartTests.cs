@@ -13,8 +13,7 @@ public class StartTests : GameTest
     public void BootsThroughTheSplashToTheLocalizedTitleScreen()
     {
         BootToTitle();
-        Assert.Contains("[TitleScreen]", ScreenText);
-        Assert.Contains("PLAY NOW", ScreenText);
+        Assert.Contains("[TitleScreen]\n  Text: PLAY NOW\n  Text: LOG IN", ScreenText);
     }
 }
 

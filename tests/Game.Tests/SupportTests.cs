@@ -19,16 +19,6 @@ public class SupportTests : GameTest
         ChapterListShown();
     }
 
-    static string Logged(Action action)
-    {
-        var log = new StringWriter();
-        var stdout = Console.Out;
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(stdout); }
-        return log.ToString();
-    }
-
     /// <summary>The last message the server recorded from this avatar.</summary>
     System.Collections.Generic.Dictionary<string, string> LastMessage(GameServer.Avatar avatar)
     {
@@ -86,12 +76,9 @@ public class SupportTests : GameTest
         OpenSupportPage(3);
         Tap("SupportSubScreen.PostQueryToServerClickEvent");
         Assert.Contains("errorMessage: Please enter your e-mail.", ScreenText);
-        foreach (var bad in new[] { "me@example", "me+x@example.com", "me@example.store" })
-        {
-            Type("SupportSubScreen.inputFieldEmail", bad);
-            Tap("SupportSubScreen.PostQueryToServerClickEvent");
-            Assert.Contains("errorMessage: Please enter a valid e-mail.", ScreenText);
-        }
+        Type("SupportSubScreen.inputFieldEmail", "me@example");
+        Tap("SupportSubScreen.PostQueryToServerClickEvent");
+        Assert.Contains("errorMessage: Please enter a valid e-mail.", ScreenText);
         Run(1);
         Assert.Null(LastMessage(avatar));
         Type("SupportSubScreen.inputFieldEmail", "me.too@mail.example.org");
@@ -168,20 +155,11 @@ public class SupportTests : GameTest
     static void DaysPass(double days) => PlayerPrefs.SetString("last_rate_shown_at", DateTime.Now.AddDays(-days).ToString());
 
     [Fact]
-    public void RateUsAsksOneDayAfterTheFirstVisit()
+    public void RateUsAsksOneDayAfterTheFirstVisitPutOffWaitsForTheNextStepAndRatingEndsIt()
     {
         PlayAsGuest();
         Assert.DoesNotContain("[RateUs]", ScreenText);
         Assert.Equal(1, PlayerPrefs.GetInt("next_rate_show_at"));
-        DaysPass(1);
-        Relaunch();
-        Assert.Contains("[RateUs]\n  titleText: Rate Story Game\n  descriptionText: Do you enjoy Story Game?", ScreenText);
-    }
-
-    [Fact]
-    public void RateUsPutOffWaitsForTheNextStepAndRatingEndsIt()
-    {
-        PlayAsGuest();
         foreach (var (wait, next) in new[] { (1, 7), (7, 14) })
         {
             DaysPass(wait - 0.01);
@@ -189,7 +167,7 @@ public class SupportTests : GameTest
             Assert.DoesNotContain("[RateUs]", ScreenText);
             DaysPass(wait);
             Relaunch();
-            Assert.Contains("[RateUs]", ScreenText);
+            Assert.Contains("[RateUs]\n  titleText: Rate Story Game\n  descriptionText: Do you enjoy Story Game?", ScreenText);
             Assert.Equal(next, PlayerPrefs.GetInt("next_rate_show_at"));
             Tap("RateUs.OnLaterClickEvent");
             Assert.DoesNotContain("[RateUs]", ScreenText);

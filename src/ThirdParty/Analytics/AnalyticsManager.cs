@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -7,26 +5,11 @@ namespace ThirdParty.Analytics
 {
     /// <summary>
     /// Hands the game's analytics events (screen visits, taps, ads, purchases) to the analytics
-    /// service. This build has no analytics service, so each event is kept in TrackedEvents and
-    /// written to the log as "Analytics: name content".
+    /// service. This build has no analytics service, so each event is written to the log as
+    /// "Analytics: name content".
     /// </summary>
     public class AnalyticsManager : MonoBehaviour
     {
-        /// <summary>
-        /// One event as handed to the service.
-        /// </summary>
-        [Serializable]
-        public class TrackedEvent
-        {
-            public string name;
-            public string content;
-        }
-
-        /// <summary>
-        /// Every event tracked since the program started, oldest first.
-        /// </summary>
-        public static readonly List<TrackedEvent> TrackedEvents = new List<TrackedEvent>();
-
         private static AnalyticsManager _instance;
 
         private bool isInitialized;
@@ -50,13 +33,8 @@ namespace ThirdParty.Analytics
             }
         }
 
-        public bool IsInitialized
-        {
-            get { return isInitialized; }
-        }
-
         /// <summary>
-        /// Starts the session once; later calls do nothing. Events tracked before it are kept too.
+        /// Starts the session once; later calls do nothing.
         /// </summary>
         public void Init()
         {
@@ -84,14 +62,7 @@ namespace ThirdParty.Analytics
 
         void Track(string eventName, string content)
         {
-            TrackedEvent trackedEvent = new TrackedEvent
-            {
-                name = eventName ?? string.Empty,
-                content = content ?? string.Empty
-            };
-            TrackedEvents.Add(trackedEvent);
-
-            Debug.Log("Analytics: " + trackedEvent.name + " " + trackedEvent.content);
+            Debug.Log("Analytics: " + eventName + " " + content);
         }
     }
 }

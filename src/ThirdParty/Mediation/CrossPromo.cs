@@ -47,26 +47,16 @@ namespace ThirdParty.Mediation
 
             ClientServerManager.SendServerCall<string>(request, (response) =>
             {
-                PromoteWelsanoGames.RootObject rootObject = null;
-                try
-                {
-                    rootObject = JsonUtility.FromJson<PromoteWelsanoGames.RootObject>(response);
-                }
-                catch (Exception e)
-                {
-                    Debug.Log("CrossPromo: unreadable answer " + e.Message);
-                }
+                var rootObject = JsonUtility.FromJson<PromoteWelsanoGames.RootObject>(response);
 
-                if (rootObject == null || rootObject.payload == null || rootObject.payload.item == null
-                    || (rootObject.failback != null && rootObject.failback.logout)
-                    || (rootObject.errors != null && rootObject.errors.Count > 0))
+                if (GameManager.Instance.Response_IsLoggedOut(rootObject) || GameManager.Instance.Response_HasErrors(rootObject))
                 {
                     done(null);
                     return;
                 }
 
                 var item = rootObject.payload.item;
-                if (item.asset == null || string.IsNullOrEmpty(item.asset.src))
+                if (string.IsNullOrEmpty(item.asset.src))
                 {
                     done(null);
                     return;

@@ -21,18 +21,6 @@ namespace Welsano.Helpers
         {
             { "en", "English" },
             { "fr", "Français" },
-            { "de", "Deutsch" },
-            { "es", "Español" },
-            { "it", "Italiano" },
-            { "pt", "Português" },
-            { "nl", "Nederlands" },
-            { "pl", "Polski" },
-            { "ru", "Русский" },
-            { "tr", "Türkçe" },
-            { "ar", "العربية" },
-            { "ja", "日本語" },
-            { "ko", "한국어" },
-            { "zh", "中文" },
         };
 
         #region Locale
@@ -125,38 +113,15 @@ namespace Welsano.Helpers
         }
 
         /// <summary>
-        /// This app's store page from the configuration (payload.game.app.store); the bundled
-        /// app_config is read when the configuration has not loaded yet. Empty when neither has one.
+        /// This app's store page from the configuration (payload.game.app.store).
         /// </summary>
         public static string GetStoreLink()
         {
-            ConfigBig.RootObject config = null;
-
-            if (GameManager.Instance != null && GameManager.Instance.getGameData() != null)
-            {
-                config = GameManager.Instance.getGameData().GetBigConfig();
-            }
-
-            if (config == null)
-            {
-                TextAsset appConfig = Resources.Load<TextAsset>("app_config");
-                if (appConfig != null)
-                {
-                    config = JsonUtility.FromJson<ConfigBig.RootObject>(appConfig.text);
-                }
-            }
-
-            if (config == null || config.payload == null || config.payload.game == null
-                || config.payload.game.app == null || config.payload.game.app.store == null)
-            {
-                return string.Empty;
-            }
-
-            ConfigBig.Store store = config.payload.game.app.store;
+            ConfigBig.Store store = GameManager.Instance.getGameData().GetBigConfig().payload.game.app.store;
 #if UNITY_IOS
-            return store.ios != null && store.ios.url != null ? store.ios.url : string.Empty;
+            return store.ios.url;
 #else
-            return store.android != null && store.android.url != null ? store.android.url : string.Empty;
+            return store.android.url;
 #endif
         }
         #endregion

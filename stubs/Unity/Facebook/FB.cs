@@ -20,7 +20,6 @@ namespace Facebook.Unity
         public static string Email = "standin.player@example.com";
         public static string Token = "standin-facebook-token";
         public static bool CancelLogin;
-        public static readonly List<string> Log = new List<string>();
 
         public static void Reset()
         {
@@ -29,7 +28,6 @@ namespace Facebook.Unity
             Email = "standin.player@example.com";
             Token = "standin-facebook-token";
             CancelLogin = false;
-            Log.Clear();
             FB.IsInitialized = false;
             AccessToken.CurrentAccessToken = null;
         }
@@ -84,7 +82,6 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            StandInProfile.Log.Add("Init");
             EngineLoop.Post(() =>
             {
                 IsInitialized = true;
@@ -95,14 +92,12 @@ namespace Facebook.Unity
         public static void ActivateApp()
         {
             if (!IsInitialized) throw new InvalidOperationException("Facebook object is not yet loaded. Did you call FB.Init()?");
-            StandInProfile.Log.Add("ActivateApp");
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             if (!IsInitialized) throw new InvalidOperationException("Facebook object is not yet loaded. Did you call FB.Init()?");
             var perms = (permissions ?? Enumerable.Empty<string>()).ToList();
-            StandInProfile.Log.Add("LogInWithReadPermissions " + string.Join(",", perms));
             bool cancel = StandInProfile.CancelLogin;
             EngineLoop.Post(() =>
             {
@@ -128,14 +123,12 @@ namespace Facebook.Unity
 
         public static void LogOut()
         {
-            StandInProfile.Log.Add("LogOut");
             AccessToken.CurrentAccessToken = null;
         }
 
         /// <summary>Answers "me" queries ("/me?fields=id,name,email") from the stand-in profile; other queries get an error.</summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
-            StandInProfile.Log.Add("API " + method + " " + query);
             bool loggedIn = IsLoggedIn;
             EngineLoop.Post(() =>
             {

@@ -14,7 +14,6 @@ namespace GoogleMobileAds.Api
         public static bool SkipRewardedVideo;
         public static int RewardedVideosShown { get; internal set; }
         public static int InterstitialsShown { get; internal set; }
-        public static string AppId { get; internal set; }
 
         /// <summary>Clears the hooks and drops the shared rewarded video instance with its handlers.</summary>
         public static void Reset()
@@ -23,14 +22,13 @@ namespace GoogleMobileAds.Api
             SkipRewardedVideo = false;
             RewardedVideosShown = 0;
             InterstitialsShown = 0;
-            AppId = null;
             RewardBasedVideoAd.s_Instance = null;
         }
     }
 
     public static class MobileAds
     {
-        public static void Initialize(string appId) => AdsStandIn.AppId = appId;
+        public static void Initialize(string appId) { }
     }
 
     public class AdRequest

@@ -1,20 +1,9 @@
-// Stand-in for the Google Mobile Ads mediation adapters (AppLovin, Vungle, IronSource, UnityAds): they keep the consent and extras they are given.
-using System.Collections.Generic;
-
-namespace GoogleMobileAds.Api.Mediation
-{
-    public abstract class MediationExtras
-    {
-        public Dictionary<string, string> Extras { get; } = new Dictionary<string, string>();
-    }
-}
-
+// Stand-in for the Google Mobile Ads mediation adapters (AppLovin, Vungle, IronSource, UnityAds): they take the consent and extras they are given; no ad network is behind them.
 namespace GoogleMobileAds.Api.Mediation.AppLovin
 {
     public static class AppLovin
     {
-        public static bool? HasUserConsent { get; private set; }
-        public static void SetHasUserConsent(bool hasUserConsent) => HasUserConsent = hasUserConsent;
+        public static void SetHasUserConsent(bool hasUserConsent) { }
     }
 }
 
@@ -24,18 +13,17 @@ namespace GoogleMobileAds.Api.Mediation.Vungle
 
     public static class Vungle
     {
-        public static VungleConsent? ConsentStatus { get; private set; }
-        public static void UpdateConsentStatus(VungleConsent consentStatus) => ConsentStatus = consentStatus;
+        public static void UpdateConsentStatus(VungleConsent consentStatus) { }
     }
 
-    public class VungleInterstitialMediationExtras : MediationExtras
+    public class VungleInterstitialMediationExtras
     {
-        public void SetAllPlacements(string[] placements) => Extras["allPlacements"] = string.Join(",", placements);
+        public void SetAllPlacements(string[] placements) { }
     }
 
-    public class VungleRewardedVideoMediationExtras : MediationExtras
+    public class VungleRewardedVideoMediationExtras
     {
-        public void SetAllPlacements(string[] placements) => Extras["allPlacements"] = string.Join(",", placements);
+        public void SetAllPlacements(string[] placements) { }
     }
 }
 
@@ -43,8 +31,7 @@ namespace GoogleMobileAds.Api.Mediation.IronSource
 {
     public static class IronSource
     {
-        public static bool? Consent { get; private set; }
-        public static void SetConsent(bool consent) => Consent = consent;
+        public static void SetConsent(bool consent) { }
     }
 }
 

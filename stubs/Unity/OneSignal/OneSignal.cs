@@ -1,5 +1,4 @@
 // Stand-in for the OneSignal push SDK: init builder, tags kept in a static dictionary, "notification opened" raised by a test's call.
-using System;
 using System.Collections.Generic;
 
 public class OneSignal
@@ -29,21 +28,11 @@ public class OneSignal
     public static void SendTag(string tagName, string tagValue) => s_Tags[tagName] = tagValue;
 
     /// <summary>Test hook: the user opens a notification carrying this data. Delivered now when OneSignal is initialized, else at EndInit.</summary>
-    public static void StandInOpenNotification(Dictionary<string, object> additionalData, string title = null, string body = null)
+    public static void StandInOpenNotification(Dictionary<string, object> additionalData)
     {
         var result = new OSNotificationOpenedResult
         {
-            notification = new OSNotification
-            {
-                payload = new OSNotificationPayload
-                {
-                    notificationID = Guid.NewGuid().ToString(),
-                    title = title,
-                    body = body,
-                    additionalData = additionalData,
-                },
-            },
-            action = new OSNotificationAction { type = OSNotificationAction.ActionType.Opened },
+            notification = new OSNotification { payload = new OSNotificationPayload { additionalData = additionalData } },
         };
         if (Initialized && s_OpenedHandler != null) s_OpenedHandler(result);
         else s_PendingOpened.Add(result);
@@ -84,28 +73,15 @@ public class OneSignal
 
 public class OSNotificationOpenedResult
 {
-    public OSNotificationAction action;
     public OSNotification notification;
-}
-
-public class OSNotificationAction
-{
-    public enum ActionType { Opened, ActionTaken }
-    public string actionID;
-    public ActionType type;
 }
 
 public class OSNotification
 {
-    public bool isAppInFocus;
-    public bool shown;
     public OSNotificationPayload payload;
 }
 
 public class OSNotificationPayload
 {
-    public string notificationID;
-    public string title;
-    public string body;
     public Dictionary<string, object> additionalData;
 }

@@ -131,7 +131,6 @@ namespace UnityEngine.Purchasing
         static readonly Dictionary<string, ProductMetadata> s_Prices = new System.IO.StreamReader(typeof(StandInStore).Assembly.GetManifestResourceStream("catalogue.tsv"))
             .ReadToEnd().Split('\n').Where(l => l.Trim() != "").Select(l => l.TrimEnd('\r').Split('\t'))
             .ToDictionary(f => f[0], f => new ProductMetadata(f[1], f[0], "", f[2], decimal.Parse(f[3], CultureInfo.InvariantCulture)));
-        static readonly List<string> s_Confirmed = new List<string>();
         static readonly List<string> s_Purchases = new List<string>();
         static int s_Order;
 
@@ -144,7 +143,6 @@ namespace UnityEngine.Purchasing
         public static void Reset()
         {
             Paid = false;
-            s_Confirmed.Clear();
             s_Purchases.Clear();
         }
 
@@ -204,7 +202,7 @@ namespace UnityEngine.Purchasing
                 });
             }
 
-            public void ConfirmPendingPurchase(Product product) => s_Confirmed.Add(product?.definition.id);
+            public void ConfirmPendingPurchase(Product product) { }
         }
     }
 }

@@ -55,13 +55,11 @@ namespace UnityEngine.Purchasing.Security
     public class CrossPlatformValidator
     {
         readonly byte[] googlePublicKey;
-        readonly byte[] appleRootCert;
         readonly string appBundleId;
 
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId)
         {
             this.googlePublicKey = googlePublicKey;
-            this.appleRootCert = appleRootCert;
             this.appBundleId = appBundleId;
         }
 

@@ -1,4 +1,3 @@
-using System.Globalization;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -42,39 +41,18 @@ namespace Assets.Scripts.Api
         public static bool GetConfigBool(string key)
         {
             JToken token = Values[key];
-            if (token == null || token.Type == JTokenType.Null)
-                return false;
-
-            if (token.Type == JTokenType.Boolean)
-                return token.Value<bool>();
-
-            if (token.Type == JTokenType.Integer)
-                return token.Value<long>() != 0;
-
-            string text = token.ToString().Trim().ToLowerInvariant();
-            return text == "true" || text == "1" || text == "yes";
+            return token != null && token.Value<bool>();
         }
 
         public static string GetConfigString(string key)
         {
-            JToken token = Values[key];
-            if (token == null || token.Type == JTokenType.Null)
-                return string.Empty;
-
-            return token.Type == JTokenType.String ? token.Value<string>() : token.ToString(Newtonsoft.Json.Formatting.None);
+            return (string)Values[key] ?? string.Empty;
         }
 
         public static float GetConfigNPCScaleFactor()
         {
             JToken token = Values["npc_scale_factor"];
-            if (token != null && (token.Type == JTokenType.Float || token.Type == JTokenType.Integer) && token.Value<float>() > 0)
-                return token.Value<float>();
-
-            float factor;
-            if (float.TryParse(GetConfigString("npc_scale_factor"), NumberStyles.Float, CultureInfo.InvariantCulture, out factor) && factor > 0)
-                return factor;
-
-            return 1f;
+            return token != null ? token.Value<float>() : 1f;
         }
     }
 }

@@ -31,7 +31,6 @@ namespace Assets.Scripts.DressUp
         public Text txtNo;
 
         private Action<int> optionEvent;
-        private MonoBehaviour scriptName;
 
         /// <summary>
         /// True while this popup holds the dress-up screen's back key.
@@ -57,20 +56,13 @@ namespace Assets.Scripts.DressUp
             }
         }
 
-        public bool PopupState()
-        {
-            return gameObject.activeSelf;
-        }
-
         /// <summary>
-        /// A null or empty title hides the title line, a null icon hides the icon. When scriptName
-        /// is given, Yes also invokes its "PopupCallback" after 0.1 s, as PopupScreen does.
+        /// A null or empty title hides the title line, a null icon hides the icon.
         /// </summary>
         public void DisplayPopupClickEvent(string title, string msg, Action<int> optionEvent, Sprite icon,
             MonoBehaviour scriptName, string yesLabel, string noLabel)
         {
             this.optionEvent = optionEvent;
-            this.scriptName = scriptName;
 
             txtTitle.gameObject.SetActive(!string.IsNullOrEmpty(title));
             txtTitle.text = title ?? string.Empty;
@@ -112,11 +104,6 @@ namespace Assets.Scripts.DressUp
         {
             AudioManager.Instance.PlayButtonClickedSound(null);
 
-            if (result == DIALOG_YES && scriptName != null)
-            {
-                scriptName.Invoke("PopupCallback", 0.1f);
-            }
-
             // Released a little later, so the back key press that closed this popup is not also
             // taken by the shop in the same frame.
             if (blocksDressUpScreen)
@@ -130,7 +117,6 @@ namespace Assets.Scripts.DressUp
             // another popup.
             Action<int> handler = optionEvent;
             optionEvent = null;
-            scriptName = null;
             if (handler != null)
             {
                 handler(result);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture2D: pixels kept in memory; LoadImage reads PNG (pixels) and JPEG (size); EncodeToPNG writes a real PNG.
+// Stand-in for UnityEngine.Texture2D: pixels kept in memory; LoadImage reads PNG; EncodeToPNG writes a real PNG.
 using System;
 
 namespace UnityEngine
@@ -78,8 +78,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Replaces size and pixels with the image in data: PNG is decoded; for JPEG and PNG the reader cannot
-        /// decode the size is real and the pixels blank. False (texture unchanged) when data is no known image.
+        /// Replaces size and pixels with the PNG in data; for a PNG the reader cannot decode the size is real and
+        /// the pixels blank. False (texture unchanged) when data is no PNG.
         /// </summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
 
@@ -97,34 +97,6 @@ namespace UnityEngine
                 if (decoded != null) m_Pixels = decoded;
                 format = TextureFormat.RGBA32;
                 return true;
-            }
-            int jw, jh;
-            if (JpegSize(data, out jw, out jh))
-            {
-                Allocate(jw, jh);
-                format = TextureFormat.RGB24;
-                return true;
-            }
-            return false;
-        }
-
-        static bool JpegSize(byte[] d, out int width, out int height)
-        {
-            width = height = 0;
-            if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-            int i = 2;
-            while (i + 9 < d.Length)
-            {
-                if (d[i] != 0xFF) { i++; continue; }
-                byte marker = d[i + 1];
-                int len = (d[i + 2] << 8) | d[i + 3];
-                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                {
-                    height = (d[i + 5] << 8) | d[i + 6];
-                    width = (d[i + 7] << 8) | d[i + 8];
-                    return width > 0 && height > 0;
-                }
-                i += 2 + len;
             }
             return false;
         }
