@@ -9,7 +9,6 @@ using Assets.Scripts.GamePlay;
 using Assets.Scripts.Helpers;
 using GooglePlayGames;
 using Spine.Unity.Examples;
-using ThirdParty.Analytics;
 using ThirdParty.IAP;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 // Issue 11: support and FAQ, contact and problem reports, the memories gallery, our other games, the promotion banner, the rate-us prompt.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
