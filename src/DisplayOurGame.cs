@@ -74,7 +74,7 @@ public class DisplayOurGame : MonoBehaviour
         string promoteGfx = "promote_ui_back_" + Path.GetFileName(imageUrl);     
         imgGameBg.sprite = AssetCache.Instance.LoadSprite(promoteGfx);
         if (imgGameBg.sprite != null)
-            aspectRatio.aspectRatio = imgGameBg.sprite.texture.height / (float)imgGameBg.sprite.texture.width;
+            aspectRatio.aspectRatio = imgGameBg.sprite.texture.width / (float)imgGameBg.sprite.texture.height;
         string promoteGfxLogo = "promote_ui_logo_" + Path.GetFileName(logoUrl);     
         imgGameLogo.sprite = AssetCache.Instance.LoadSprite(promoteGfxLogo);
         if (imgGameLogo.sprite != null)

@@ -123,6 +123,18 @@ public class FreeApScreen : MonoBehaviour
             randomeChestTimerText.text = LocalizationManager.Instance.GetValueForKey("LOADING3");
         }
 
+        if (isCalendarChestLoaded && txtCalendarTimer != null)
+        {
+            isCalendarChestLoaded = false;
+            txtCalendarTimer.text = LocalizationManager.Instance.GetValueForKey("LOADING3");
+        }
+
+        if (isCoinsChestLoaded && coinsChestTimerText != null)
+        {
+            isCoinsChestLoaded = false;
+            coinsChestTimerText.text = LocalizationManager.Instance.GetValueForKey("LOADING3");
+        }
+
         if (nativeAdGO != null)
         {
             nativeAdGO.GetComponent<NativeAdView>().DisposeAd();
@@ -385,7 +397,8 @@ public class FreeApScreen : MonoBehaviour
 
     void LoadCalendarChest()
     {
-        // Only one successful calendar load is used until the flag is cleared after a claim.
+        // Only one successful calendar load is used until the flag is cleared after a claim or on
+        // closing.
         if (isCalendarChestLoaded)
         {
             return;
@@ -401,6 +414,13 @@ public class FreeApScreen : MonoBehaviour
         ClientServerManager.SendServerCall<string>(request, delegate (string response)
         {
             CalendarResponse.RootObject payload = JsonUtility.FromJson<CalendarResponse.RootObject>(response);
+
+            if (payload == null)
+            {
+                GameManager.Instance.Response_ErrorRetry(0, LoadCalendarChest);
+                return;
+            }
+
             // The payload is stored before the logout and error checks, so calendarPayload can
             // hold an error response even though the loaded flag stays false.
             calendarPayload = payload.payload;
@@ -586,6 +606,12 @@ public class FreeApScreen : MonoBehaviour
                                 if (MediationManager.Instance.ShowRewardedVideo())
                                 {
                                     AnalyticsManager.Instance.TrackContentEvent("rewardVideo_start", "At Open Calendar Chest");
+                                }
+                                else
+                                {
+                                    MediationManager.Instance.OnRewardedVideoWatchedCompletely -= OnRewardedVideoForDailyRewardCompleted;
+                                    MediationManager.Instance.OnRewardedVideoClosed -= HandleOnRewardedVideoClosedDailyReward;
+                                    PopupCallback();
                                 }
 
                                 AnalyticsManager.Instance.TrackContentEvent("open_calendar_reward_chest", "[\"rewardVideo\":true]");
@@ -808,6 +834,12 @@ public class FreeApScreen : MonoBehaviour
                                 {
                                     AnalyticsManager.Instance.TrackContentEvent("rewardVideo_start", "At Open Daily Reward Chest");
                                 }
+                                else
+                                {
+                                    MediationManager.Instance.OnRewardedVideoWatchedCompletely -= OnRewardedVideoForDailyRewardCompleted;
+                                    MediationManager.Instance.OnRewardedVideoClosed -= HandleOnRewardedVideoClosedDailyReward;
+                                    PopupCallback();
+                                }
 
                                 AnalyticsManager.Instance.TrackContentEvent("open_daily_reward_chest", "[\"rewardVideo\":true]");
                             }
@@ -982,7 +1014,8 @@ public class FreeApScreen : MonoBehaviour
         canvasGroup.DOFade(1, 0.3f);
         AnalyticsManager.Instance.TrackContentEvent("free_pa", string.Empty);
 
-        // The handler removes itself after the first load, so each opening shows the banner once.
+        // The handler removes itself after the first load, or on closing, so each opening shows
+        // the banner once.
         CrossPromoBanner.OnAdLoaded += CrossPromoBanner_OnAdLoaded;
 
         CrossPromoBanner.LoadAd(bannerAdParent, 4);
@@ -1012,6 +1045,7 @@ public class FreeApScreen : MonoBehaviour
     {
         AudioManager.Instance.PlayButtonClickedSound(null);
         CrossPromoBanner.DisposeAd();
+        CrossPromoBanner.OnAdLoaded -= CrossPromoBanner_OnAdLoaded;
         ChapterScreen.instance.EnableDisableObject(true);
         ChapterScreen.instance.Invoke("UpdateOpenChildObject", 0.15f);
         rectTransform.DOAnchorPosY(hiddenPosition.y, 0.3f).SetEase(Ease.OutQuad);

@@ -71,6 +71,7 @@ public class PromoteGame : MonoBehaviour
             txtButtonName.text = serializedResponse.payload.item.button;
             imageUrl = serializedResponse.payload.item.asset.src;
             logoUrl = serializedResponse.payload.item.logo;
+            name = serializedResponse.payload.item.name;
 
             // Cache keys combine a fixed prefix with the URL file name, so two URLs ending in the
             // same file name share one cache entry.

@@ -176,6 +176,38 @@ public class FreeRewardsTests : GameTest
         Assert.True(ChapterScreen.instance.gameObject.activeInHierarchy);
     }
 
+    [Fact]
+    public void ReopenedTheCalendarAndTheCoinsChestCountFromTheServersTimeAgain()
+    {
+        OpenRewards(a => { CalendarClaimed(a); a.ChestReadyAt["coins"] = InSeconds(3600); });
+        Tap("FreeApScreen.CloseClickEvent");
+        Run(1.5f);
+        lock (Fixture.Server.State.Lock) Fixture.Server.State.ClockOffset += TimeSpan.FromMinutes(30);
+        try
+        {
+            OpenFromMenu();
+            Assert.StartsWith("00:29:", Shown("txtCalendarTimer"));
+            Assert.StartsWith("00:29:", Shown("coinsChestTimerText"));
+        }
+        finally { lock (Fixture.Server.State.Lock) Fixture.Server.State.ClockOffset -= TimeSpan.FromMinutes(30); }
+    }
+
+    [Fact]
+    public void TheNativeAdHiddenAndShownAgainBeforeItsAdArrivesStillShowsIt()
+    {
+        PlayAsGuest();
+        Tap("MenuScreen.OpenMenuScreen");
+        Run(0.5f);
+        Tap("MenuScreen.FreeApClickEvent");
+        var ad = Field<GameObject>(Screen, "nativeAdGO");
+        EngineLoop.Step(1f / 30f);
+        ad.SetActive(false);
+        Run(0.5f);
+        ad.SetActive(true);
+        Run(0.5f);
+        Assert.Contains("headlineText: Stand-in ad", ScreenText);
+    }
+
     static void StartChapterOneAndReachItsEnd()
     {
         Tap("DisplayChapter#1.PlayButtonClickEvent");
@@ -250,6 +282,28 @@ public class FreeRewardsTests : GameTest
         Assert.Contains("txtMessage: Well done! Your reward has been added.", ScreenText);
         Assert.Equal(premium + 3, Avatar.EnergyPremium);
         Assert.Equal(0, Avatar.Coins);
+    }
+
+    [Fact]
+    public void AVideoChosenForTheDailyRewardWhenNoneCanShowLeavesTheNextVideoToItsOwnChest()
+    {
+        AdsStandIn.FailLoads = true;
+        OpenRewards();
+        int premium = Avatar.EnergyPremium;
+        Tap("FreeApScreen.OpenDailyEarningClickEvent");
+        Run(0.5f);
+        Tap("PopupScreen.OkayClickEvent");
+        Run(0.5f);
+        AdsStandIn.FailLoads = false;
+        Tap("FreeApScreen.OpenCoinsChestClickEvent");
+        Run(0.5f);
+        Tap("PopupScreen.OkayClickEvent");
+        Run(0.5f);
+        Tap("FreeApScreen.OpenCoinsChestClickEvent");
+        RewardsShown();
+        Assert.Equal(1, AdsStandIn.RewardedVideosShown);
+        Assert.Equal(premium, Avatar.EnergyPremium);
+        Assert.Contains("dailyRewardTimerText: Open", ScreenText);
     }
 
     [Fact]

@@ -124,6 +124,8 @@ public class SupportTests : GameTest
         var screen = ScreenText;
         Assert.Contains("[OurGamesScreen]\n  txtButtonTitle: Discover\n  txtButtonTitle: Play", screen);
         Assert.All(UnityEngine.Object.FindObjectsOfType<DisplayOurGame>(), g => Assert.NotNull(g.imgGameBg.sprite));
+        // The first game's background is twice as wide as it is high.
+        Assert.Equal(2f, UnityEngine.Object.FindObjectsOfType<DisplayOurGame>().Single(g => g.txtButtonTitle.text == "Discover").aspectRatio.aspectRatio);
         var log = Logged(() => Tap("DisplayOurGame#2.DicoverButtonClickEvent"));
         Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.nightshift", log);
     }

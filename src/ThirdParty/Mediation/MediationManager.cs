@@ -27,7 +27,7 @@ namespace ThirdParty.Mediation
         private InterstitialAd interstitialAdmob;
         private RewardBasedVideoAd rewardBasedVideoAdmob;
         /// <summary>
-        /// Set false at Init; "npa" is then sent as "0" on every ad request.
+        /// Set false at Init; "npa" is then sent as "1" (non-personalized ads) on every ad request.
         /// </summary>
         private bool euConsent;
         /// <summary>
@@ -165,7 +165,7 @@ namespace ThirdParty.Mediation
                 interstitialAdmob = new InterstitialAd(adUnitId);
 
                 // Create an ad request.
-                AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "1" : "0").Build();
+                AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "0" : "1").Build();
                 // Load the interstitial with the request.
                 interstitialAdmob.LoadAd(request);
             }
@@ -191,7 +191,7 @@ namespace ThirdParty.Mediation
                 VungleRewardedVideoMediationExtras vungleMediationExtras = new VungleRewardedVideoMediationExtras();
                 vungleMediationExtras.SetAllPlacements(new string[] { string.Empty });
 
-                AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "1" : "0").Build();
+                AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "0" : "1").Build();
                 rewardBasedVideoAdmob.LoadAd(request, rewardBasedAdUnitId);
             }
         }
@@ -205,7 +205,7 @@ namespace ThirdParty.Mediation
             if (GameManager.Instance.GetSessionAdsData() != null && !GameManager.Instance.GetSessionAdsData().intertistial) return false;
 
             bool isInterstitialShown = false;
-            if (interstitialAdmob.IsLoaded())
+            if (interstitialAdmob != null && interstitialAdmob.IsLoaded())
             {
                 interstitialAdmob.Show();
                 isInterstitialShown = true;
@@ -261,7 +261,7 @@ namespace ThirdParty.Mediation
             AdLoader adLoader = new AdLoader.Builder(admobAdUnitId).ForUnifiedNativeAd().Build();
             // Each load builds a fresh AdLoader, so every call can raise one more native-ad event.
             adLoader.OnUnifiedNativeAdLoaded += HandleUnifiedNativeAdLoaded;
-            AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "1" : "0").Build();
+            AdRequest request = new AdRequest.Builder().AddExtra("npa", euConsent ? "0" : "1").Build();
             adLoader.LoadAd(request);
         }
 

@@ -11,17 +11,15 @@ namespace ThirdParty.Mediation
 
         private void Start()
         {
-            // Subscribed in Start but removed in OnDisable, so re-enabling does not subscribe
-            // again.
+            // Subscribed in Start and removed in OnDestroy, so a disabled view still gets its ad.
             MediationManager.Instance.OnNativeAdLoadedAdmob += SharedInstance_OnNativeAdLoadedAdmob;
             if (!MediationManager.Instance.RequestNativeAdLoad())
             {
-                // Disabling the view also runs OnDisable, which removes the handler just added.
                 gameObject.SetActive(false);
             }
         }
 
-        private void OnDisable()
+        private void OnDestroy()
         {
             MediationManager.Instance.OnNativeAdLoadedAdmob -= SharedInstance_OnNativeAdLoadedAdmob;
         }
