@@ -22,15 +22,17 @@ namespace Welsano
         void Awake()
         {
             // Only the first instance becomes the singleton. A duplicate destroys its own
-            // GameObject, but the rest of Awake still runs and resets Instance.gameData.
+            // GameObject and stops here, leaving the singleton's game data and services as they are.
             if (Instance == null)
                 Instance = this;
 			else if (Instance != this)
+            {
                 Destroy(gameObject);
+                return;
+            }
 
             DontDestroyOnLoad (gameObject);
 
-			// Any later Awake replaces the GameData here, which drops the in-memory session state.
 			Instance.gameData = new GameData ();
 
             BetterStreamingAssets.Initialize();
@@ -317,13 +319,14 @@ if (currentState == newState)
 			{
 				try
 				{
-					var actObj = actClass.GetStatic<AndroidJavaObject>("currentActivity");
+					using (var actObj = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
+					using (var setClass = new AndroidJavaClass("android.provider.Settings$System"))
+					using (var resolver = actObj.Call<AndroidJavaObject>("getContentResolver"))
+					{
+						int isOn = setClass.CallStatic<int>("getInt", resolver, "accelerometer_rotation");
 
-					var setClass = new AndroidJavaClass("android.provider.Settings$System");
-
-					int isOn = setClass.CallStatic<int>("getInt", actObj.Call<AndroidJavaObject>("getContentResolver"), "accelerometer_rotation");
-
-					return isOn == 1;
+						return isOn == 1;
+					}
 				}
 				catch (Exception)
 				{

@@ -1,7 +1,9 @@
 // Issue 4: play as a guest, the chapter list, the side menu, staying logged in, failing requests.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Welsano;
+using Welsano.Helpers;
 using Xunit;
 
 public class ChapterListTests : GameTest
@@ -59,6 +61,19 @@ public class ChapterListTests : GameTest
         Restart();
         RunUntil(() => ChapterScreen.instance.gameObject.activeInHierarchy && Tiles.Length == 2);
         Assert.False(TitleScreen.instance.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnExpiredCachedImageFoundInTheBundleIsTakenFromIt()
+    {
+        BootToTitle();
+        File.WriteAllText(Application.persistentDataPath + "/res2/cached_files", "{\"chapter_1_chapter_1.png\":{\"fileName\":\"chapter_1_chapter_1.png\",\"timeCreated\":\"2000-01-01T00:00:00\",\"isExpirable\":true}}");
+        WithBundled("chapter_1_chapter_1.png", new Texture2D(4, 4).EncodeToPNG(), () =>
+        {
+            Restart();
+            PlayAsGuest();
+            Assert.Equal(4, AssetCache.Instance.LoadSprite("chapter_1_chapter_1.png").texture.width);
+        });
     }
 
     [Fact]

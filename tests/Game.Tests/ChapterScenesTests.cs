@@ -171,6 +171,19 @@ public class ChapterScenesTests : ChapterTest
     }
 
     [Fact]
+    public void ASoundBundledWithTheAppPlaysFromTheBundle()
+    {
+        WithBundled("sound_memory.mp3", new byte[] { 1 }, () =>
+        {
+            InChapter2("t8");
+            Play(2, "You remember the snowy day");
+            var sound = Field<AudioSource>(AudioManager.Instance, "extraSource");
+            RunUntil(() => sound.isPlaying);
+            Assert.False(File.Exists(Application.persistentDataPath + "/res2/sound_memory.mp3"));
+        });
+    }
+
+    [Fact]
     public void TheTapHintFollowsTypingAndTheTopPanelHidesAfterFiveSeconds()
     {
         PlayAsGuest();

@@ -104,6 +104,16 @@ public abstract class GameTest
         return copy;
     }
 
+    /// <summary>Runs the action with a file bundled in the app's StreamingAssets folder, as a build holding it would.</summary>
+    protected static void WithBundled(string name, byte[] bytes, Action action)
+    {
+        string path = Path.Combine(Application.streamingAssetsPath, name);
+        Directory.CreateDirectory(Application.streamingAssetsPath);
+        File.WriteAllBytes(path, bytes);
+        try { action(); }
+        finally { File.Delete(path); }
+    }
+
     protected static void Tap(string target, string arg = null) => Commands.Tap(target, arg);
     protected static void Type(string target, string text) => Commands.TypeText(target, text);
     protected static void Key(KeyCode key) { EngineLoop.PressKey(key); Run(0.1f); }

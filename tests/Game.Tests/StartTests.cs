@@ -15,6 +15,17 @@ public class StartTests : GameTest
         BootToTitle();
         Assert.Contains("[TitleScreen]\n  Text: PLAY NOW\n  Text: LOG IN", ScreenText);
     }
+
+    [Fact]
+    public void ASecondGameManagerLeavesTheFirstOnesSessionAndCache()
+    {
+        PlayAsGuest();
+        var data = Welsano.GameManager.Instance.getGameData();
+        new GameObject("GameManager").AddComponent<Welsano.GameManager>();
+        Run(0.5f);
+        Assert.Same(data, Welsano.GameManager.Instance.getGameData());
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Welsano.Helpers.AssetCache>());
+    }
 }
 
 public class UpdatePromptTests : GameTest

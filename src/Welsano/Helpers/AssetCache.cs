@@ -298,9 +298,8 @@ namespace Welsano.Helpers
                     {
                         if (!HasUpdatedValue(kvp.Key))
                         {
-                            // Only added when there is no current entry, because Dictionary.Add
-                            // throws on a duplicate key.
-                            items.Add(kvp.Key, new LocalAsset() { fileName = localFileName, isExpirable = false, timeCreated = DateTime.Now, isAsStreamingAsset = true });
+                            // Only set when there is no current entry; an expired one is replaced.
+                            items[kvp.Key] = new LocalAsset() { fileName = localFileName, isExpirable = false, timeCreated = DateTime.Now, isAsStreamingAsset = true };
                         }
                     }
                     else
@@ -344,8 +343,8 @@ namespace Welsano.Helpers
 
         /// <summary>
         /// Saves the download under its local name, updates the index and saves it, then closes the
-        /// batch when its last pending item finishes. A write failure shows the disk-full message
-        /// but the item is still indexed as present.
+        /// batch when its last pending item finishes. A write failure shows the disk-full message,
+        /// counts as an error of the batch and leaves the item out of the index.
         /// </summary>
         System.Collections.Generic.IEnumerator<WWW> LoadResourceRemote(int id, string key, string imageUrl, string forceLocalFileName, bool _isExpirable)
         {
@@ -355,9 +354,11 @@ namespace Welsano.Helpers
             yield return www;
             if (String.IsNullOrEmpty(www.error))
             {
+                bool written = true;
                 try {
                     File.WriteAllBytes(BuildLocalPathForExisting(localFileName), www.bytes);
                 } catch(Exception e) {
+                    written = false;
                     ErrorReporting.ShowDiskFullErrorMessage();
                 }
 
@@ -365,6 +366,7 @@ namespace Welsano.Helpers
                 actionDict.TryGetValue(id, out actionSet);
 
                 actionSet.Consume();
+                if (!written) actionSet.errorCount++;
 
                 if (actionSet.progressEvent != null)
                 {
@@ -376,7 +378,7 @@ namespace Welsano.Helpers
                 {
                     items.Remove(key);
                 }
-                items.Add(key, new LocalAsset() { fileName = localFileName, isExpirable = _isExpirable, timeCreated = DateTime.Now });
+                if (written) items.Add(key, new LocalAsset() { fileName = localFileName, isExpirable = _isExpirable, timeCreated = DateTime.Now });
 
                 SaveDB();
 
@@ -404,15 +406,17 @@ namespace Welsano.Helpers
                     actionSet.finishEvent(false);
                 }
             }
+            www.Dispose();
         }
 
         IEnumerator<WWW> PlayAudioCoroutine(string key)
         {
 
             string fileLocal = GetValue(key).fileName;
-            // Only the file name part of the stored name is used, so the audio is always read from
-            // the res2 folder.
-            string fileName = "file://" + Application.persistentDataPath + "/res2/" + Path.GetFileName(fileLocal);
+            // A streaming asset is read from the StreamingAssets folder (already a URL on Android);
+            // any other file by the file name part of its stored name from the res2 folder.
+            string fileName = GetValue(key).isAsStreamingAsset ? Application.streamingAssetsPath + "/" + fileLocal : "file://" + Application.persistentDataPath + "/res2/" + Path.GetFileName(fileLocal);
+            if (!fileName.Contains("://")) fileName = "file://" + fileName;
             using (WWW www = new WWW(fileName))
             {
                 yield return www;

@@ -124,9 +124,8 @@ namespace Assets.Scripts.Helpers
         {
             string errorMsg = string.Empty;
             errorMsg += "URL: " + currentRequest.Uri + "\n";
-            errorMsg += "Resulting Exception: \n";
+            errorMsg += "Resulting Exception: \n"; errorMsg += exceptionMessage + "\n";
             errorMsg += "BODY: " + currentRequest.Body + "\n"; errorMsg += "METHOD: " + currentRequest.Method + "\n\n";
-            errorMsg += exceptionMessage + "\n";
 
             ErrorReporting.Send(errorMsg);
         }
