@@ -1,8 +1,11 @@
+using System;
+
 namespace DeleteAvatarGames
 {
 	/// <summary>
-	/// Not marked [Serializable], like the account deletion replies.
+	/// Marked [Serializable], like the account deletion replies.
 	/// </summary>
+	[Serializable]
 	public class Payload
 	{
 

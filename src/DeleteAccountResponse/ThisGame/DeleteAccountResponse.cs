@@ -1,9 +1,12 @@
+using System;
+
 // solo este juego
 namespace DeleteAccountResponse.ThisGame
 {
 	/// <summary>
-	/// Without [Serializable], Unity's JsonUtility will not fill this nested payload.
+	/// Marked [Serializable] so Unity's JsonUtility fills this nested payload.
 	/// </summary>
+	[Serializable]
 	public class Payload
 	{
 
@@ -23,6 +26,7 @@ namespace DeleteAccountResponse.AllGames
 	/// <summary>
 	/// Same shape as the single-game reply; only the namespace tells them apart.
 	/// </summary>
+	[Serializable]
 	public class Payload
 	{
 
