@@ -51,9 +51,9 @@ public class GameData {
         get { return username; }
         set
         {
-            // Trim throws on null, so the setter must never get a null value. The trimmed name is
-            // saved to PlayerPrefs and sent as a notification tag.
-            username = value.Trim();
+            // A null name (a user without one) is taken as empty. The trimmed name is saved to
+            // PlayerPrefs and sent as a notification tag.
+            username = (value ?? string.Empty).Trim();
             PlayerPrefs.SetString("_payload_username", username);
             ThirdParty.Notifications.OneSignalManager.SharedInstance.AddTag("username", username);
         }

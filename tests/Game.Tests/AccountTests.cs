@@ -360,4 +360,13 @@ public class AccountTests : GameTest, IDisposable
             Assert.Equal(0, Data.GetAvatarId());
         }
     }
+
+    [Fact]
+    public void SetLoggedStateTakesAUserWithoutAName()
+    {
+        BootToTitle();
+        Assert.True(Data.SetLoggedState(JsonUtility.FromJson<LoginResponse.RootObject>("{\"session\":{\"avatar\":{\"id\":5}},\"payload\":{\"token\":\"t\",\"user\":{\"id\":0,\"guest\":true}}}")));
+        Assert.Equal("", Data.Username);
+        Assert.True(SavedUser);
+    }
 }
