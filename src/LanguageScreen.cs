@@ -186,7 +186,10 @@ public class LanguageScreen : MonoBehaviour
             }
 
             // preselected is null if no toggle was on when the picker opened.
-            preselected.isOn = true;
+            if (preselected != null)
+            {
+                preselected.isOn = true;
+            }
         }
         EnableDisableObject(false);
     }

@@ -1,5 +1,6 @@
 // Issue 5: accounts and settings (e-mail and Facebook log-in, password recovery, sign-up, my account, log-out, sound, language).
 using System;
+using System.IO;
 using Facebook.Unity;
 using UnityEngine;
 using Welsano;
@@ -326,6 +327,25 @@ public class AccountTests : GameTest, IDisposable
         Tap("LanguageScreen.UpdateLanguageClickEvent");
         RunUntil(() => ScreenText.Contains("PLAY NOW"));
         Assert.Equal("en", PlayerPrefs.GetString("_locale_code"));
+    }
+
+    [Fact]
+    public void CancellingThePickerOpenedWithNoLanguageOnClosesIt()
+    {
+        // A build whose config offers no row for the default English: no row is on when the picker opens.
+        string resources = Resources.RootPath, config = Path.Combine(Resources.RootPath = CopyResources(), "app_config.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"code\": \"en\"", "\"code\": \"es\""));
+        try
+        {
+            Restart();
+            BootToTitle();
+            Tap("TitleScreen.ChangeLanguageClickEvent");
+            Tap("DisplayLanguage#1.tgl");
+            Key(KeyCode.Escape);
+            Assert.False(Shown(LanguageScreen.instance));
+            Assert.False(PlayerPrefs.HasKey("_locale_code"));
+        }
+        finally { Resources.RootPath = resources; }
     }
 
     [Fact]
