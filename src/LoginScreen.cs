@@ -155,12 +155,14 @@ public class LoginScreen : MonoBehaviour
 
     /// <summary>
     /// Handlers are attached per click and removed in both outcome handlers, so a single Facebook
-    /// result is handled once. Clicking again before a result arrives adds a second pair.
+    /// result is handled once. Clicking again before a result arrives replaces the earlier pair.
     /// </summary>
     public void LoginWithFacebookClickEvent()
     {
         AudioManager.Instance.PlayButtonClickedSound();
        
+        FBManager.Instance.OnFacebookProfileLoaded -= LoginUserWithFB;
+        FBManager.Instance.OnFacebookProfileError -= HandleOnFacebookProfileError;
         FBManager.Instance.OnFacebookProfileLoaded += LoginUserWithFB;
         FBManager.Instance.OnFacebookProfileError += HandleOnFacebookProfileError;
         // The result arrives asynchronously through OnFacebookProfileLoaded or
@@ -241,7 +243,7 @@ public class LoginScreen : MonoBehaviour
                 var jsonResponseObject = JsonUtility.FromJson<LoginResponse.RootObject>(response);
 
                 // On failure with errors, the shared error display is used and the loading panel
-                // is left to it. On failure without errors, nothing is hidden here.
+                // is left to it. On failure without errors, the panel and its splash are hidden here.
                 if (GameManager.Instance.getGameData().SetLoggedState(jsonResponseObject))
                 {
                     GameManager.Instance.SwitchTo(3);
@@ -251,6 +253,11 @@ public class LoginScreen : MonoBehaviour
                 {
                     GameManager.Instance.Response_ShowErrors("getAPI_FbLoginUser", jsonResponseObject);
                     return;
+                }
+                else
+                {
+                    LoadingPanel.instance.EnableSplashBackground(false);
+                    LoadingPanel.instance.EnableDisableObject(false);
                 }
             },
             true

@@ -145,6 +145,25 @@ public class AccountTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void AFacebookLogInRefusedWithoutErrorsUnblocksTheLoginScreen()
+    {
+        // The server's account for this profile has an avatar without an id, which the game refuses.
+        var account = NewAccount();
+        lock (Fixture.Server.State.Lock)
+        {
+            account.FacebookId = StandInProfile.Id;
+            account.Avatar = new GameServer.Avatar { Account = account };
+        }
+        BootToTitle();
+        Tap("TitleScreen.LoginClickEvent");
+        Tap("LoginScreen.LoginWithFacebookClickEvent");
+        RunUntil(() => { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens.ContainsValue(account); });
+        Run(1);
+        Assert.False(Shown(LoadingPanel.instance));
+        Assert.True(Shown(LoginScreen.instance));
+    }
+
+    [Fact]
     public void SignsUpFromAGuestGameByEmail()
     {
         GuestToMyAccount();
