@@ -116,6 +116,8 @@ public class TitleScreen : MonoBehaviour
                 else
                 {
                     InfoPanel.instance.ShowErrorMessage("SHOW THE ERROR MESSAGE TO USER!!!");
+                    LoadingPanel.instance.EnableSplashBackground(false);
+                    LoadingPanel.instance.EnableDisableObject(false);
                 }
             },
             false
