@@ -138,11 +138,11 @@ public class RateUs : MonoBehaviour
             }
         }
 
-        // -1 plus one gives 0, so after the 30-day step the wait becomes zero days and every later
-        // check passes.
+        // With no successor the wait stays at the last step, so from then on the prompt comes at
+        // most every 30 days.
         if (nextShowAtDay <= -1)
         {
-            nextShowAtDay++;
+            nextShowAtDay = RATE_DAYS[RATE_DAYS.Length - 1];
         }
 
         PlayerPrefs.SetString(LAST_SHOWN_AT, DateTime.Now.ToString());

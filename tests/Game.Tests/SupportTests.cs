@@ -159,7 +159,7 @@ public class SupportTests : GameTest
         PlayAsGuest();
         Assert.DoesNotContain("[RateUs]", ScreenText);
         Assert.Equal(1, PlayerPrefs.GetInt("next_rate_show_at"));
-        foreach (var (wait, next) in new[] { (1, 7), (7, 14) })
+        foreach (var (wait, next) in new[] { (1, 7), (7, 14), (14, 30), (30, 30) })
         {
             DaysPass(wait - 0.01);
             Relaunch();
@@ -171,7 +171,7 @@ public class SupportTests : GameTest
             Tap("RateUs.OnLaterClickEvent");
             Assert.DoesNotContain("[RateUs]", ScreenText);
         }
-        DaysPass(14);
+        DaysPass(30);
         Relaunch();
         var log = Logged(() => Tap("RateUs.OnRateClickEvent"));
         Assert.Contains("OpenURL: https://example.com/store/android", log);
