@@ -80,8 +80,9 @@ public class PicturePageScreen : MonoBehaviour
                 return;
             }
 
-            // Replaces the list without destroying earlier spawned items; ResetData on close is
-            // what keeps repeated opens from duplicating entries.
+            // Items spawned earlier (by a reply that came after the screen closed) go first, so
+            // repeated opens do not duplicate entries.
+            ResetData();
             pictureDataList = serializedResponse.payload.items;
             SpawnPictureData();
         });

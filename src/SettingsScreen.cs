@@ -72,7 +72,7 @@ public class SettingsScreen : MonoBehaviour
         }
         else
         {
-            rectTransform.DOAnchorPosY(0, 0.3f, false).SetEase(Ease.InQuad);
+            rectTransform.DOAnchorPosY(hiddenPosition.y, 0.3f, false).SetEase(Ease.InQuad);
             // The 0.45 s delay outlasts the 0.3 s slide, so the motion finishes before
             // WaitAndDisable snaps the panel back and hides it.
             Invoke("WaitAndDisable", 0.45f);
