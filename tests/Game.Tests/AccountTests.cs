@@ -1,5 +1,6 @@
 // Issue 5: accounts and settings (e-mail and Facebook log-in, password recovery, sign-up, my account, log-out, sound, language).
 using System;
+using System.IO;
 using Facebook.Unity;
 using UnityEngine;
 using Welsano;
@@ -141,6 +142,25 @@ public class AccountTests : GameTest, IDisposable
         RunUntil(() => Shown(ChapterScreen.instance));
         Run(1);
         lock (Fixture.Server.State.Lock) Assert.Single(Fixture.Server.State.Tokens.Values, a => a.FacebookId == StandInProfile.Id);
+    }
+
+    [Fact]
+    public void AFacebookLogInRefusedWithoutErrorsUnblocksTheLoginScreen()
+    {
+        // The server's account for this profile has an avatar without an id, which the game refuses.
+        var account = NewAccount();
+        lock (Fixture.Server.State.Lock)
+        {
+            account.FacebookId = StandInProfile.Id;
+            account.Avatar = new GameServer.Avatar { Account = account };
+        }
+        BootToTitle();
+        Tap("TitleScreen.LoginClickEvent");
+        Tap("LoginScreen.LoginWithFacebookClickEvent");
+        RunUntil(() => { lock (Fixture.Server.State.Lock) return Fixture.Server.State.Tokens.ContainsValue(account); });
+        Run(1);
+        Assert.False(Shown(LoadingPanel.instance));
+        Assert.True(Shown(LoginScreen.instance));
     }
 
     [Fact]
@@ -329,6 +349,25 @@ public class AccountTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void CancellingThePickerOpenedWithNoLanguageOnClosesIt()
+    {
+        // A build whose config offers no row for the default English: no row is on when the picker opens.
+        string resources = Resources.RootPath, config = Path.Combine(Resources.RootPath = CopyResources(), "app_config.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"code\": \"en\"", "\"code\": \"es\""));
+        try
+        {
+            Restart();
+            BootToTitle();
+            Tap("TitleScreen.ChangeLanguageClickEvent");
+            Tap("DisplayLanguage#1.tgl");
+            Key(KeyCode.Escape);
+            Assert.False(Shown(LanguageScreen.instance));
+            Assert.False(PlayerPrefs.HasKey("_locale_code"));
+        }
+        finally { Resources.RootPath = resources; }
+    }
+
+    [Fact]
     public void ChangesTheLanguageFromMyAccountAndDropsTheAvatarCache()
     {
         GuestToMyAccount();
@@ -359,5 +398,14 @@ public class AccountTests : GameTest, IDisposable
             Assert.False(SavedUser, reply);
             Assert.Equal(0, Data.GetAvatarId());
         }
+    }
+
+    [Fact]
+    public void SetLoggedStateTakesAUserWithoutAName()
+    {
+        BootToTitle();
+        Assert.True(Data.SetLoggedState(JsonUtility.FromJson<LoginResponse.RootObject>("{\"session\":{\"avatar\":{\"id\":5}},\"payload\":{\"token\":\"t\",\"user\":{\"id\":0,\"guest\":true}}}")));
+        Assert.Equal("", Data.Username);
+        Assert.True(SavedUser);
     }
 }
