@@ -86,6 +86,7 @@ public class BlurTextureGen : MonoBehaviour {
 
 
 		RenderTexture.ReleaseTemporary(rt);
+		Destroy (renderTexture);
 		Destroy (material);
 
 		return result;

@@ -35,7 +35,7 @@ class GamePlayPhoneSMS : MonoBehaviour
   List<int> answerTextsValue = new List<int>();
 
   /// <summary>
-  /// This stays true from the history request until the history has been drawn. SetupNPC and
+  /// This stays true from the history request until its reply has been handled. SetupNPC and
   /// SetupMe wait on it, so live messages land after the loaded history instead of being wiped when
   /// the container is cleared.
   /// </summary>
@@ -160,9 +160,9 @@ class GamePlayPhoneSMS : MonoBehaviour
       (string response) =>
       {
         ChapterSMSResponse.RootObject result = JsonUtility.FromJson<ChapterSMSResponse.RootObject>(response);
+        state_isWaitingForSMSHistory = false;
 
-        // On a logged-out or error response the phone is never shown and the waiting flag stays
-        // set.
+        // On a logged-out or error response the phone is not shown, and nothing waits on it.
         if (GameManager.Instance.Response_IsLoggedOut(result)) { return; }
         if (GameManager.Instance.Response_HasErrors(result))
         {
@@ -171,7 +171,6 @@ class GamePlayPhoneSMS : MonoBehaviour
         }
 
         UpdatePhoneMessagesFromServer(result);
-        state_isWaitingForSMSHistory = false;
         _ShowPhoneInAnim();
       },
       true,

@@ -181,6 +181,7 @@ public class GamePlayScreen : MonoBehaviour, IPointerClickHandler
 
 		if (GamePlayDressUp.Instance.HasDressUpAvatarEnabled())
 		{
+			btnDressUp.SetActive(true);
 			GamePlayDressUp.Instance.LoadCurrentDressing();
 		}
 		else
@@ -397,8 +398,8 @@ public class GamePlayScreen : MonoBehaviour, IPointerClickHandler
 			);
 		}
 
-		// With a non-full-screen dress-up avatar the name headers are hidden. Otherwise the text
-		// gets a 20 px left padding.
+		// With a non-full-screen dress-up avatar the name headers are hidden. Otherwise they show
+		// and the text gets a 20 px left padding.
 		if (currState.sceneHasMeThoughts || currState.sceneHasMe)
 		{
 			if (GamePlayDressUp.Instance.HasDressUpAvatarEnabled() && !GamePlayDressUp.Instance.HasFullScreenAvatar())
@@ -408,6 +409,8 @@ public class GamePlayScreen : MonoBehaviour, IPointerClickHandler
 			}
 			else
 			{
+				mePanelHeaderBackground.gameObject.SetActive(true);
+				mePanelThoughtsHeaderBackground.gameObject.SetActive(true);
 				mePanelThoughtsText.transform.parent.GetComponent<VerticalLayoutGroup>().padding.left = 20;
 				mePanelText.transform.parent.GetComponent<VerticalLayoutGroup>().padding.left = 20;
 			}

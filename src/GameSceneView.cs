@@ -586,13 +586,17 @@ public class GameSceneView : MonoBehaviour
                     SkeletonAnimation param = animCharacter[i];
                     int index = i;
                     // The fade of Spine characters is left out of the returned time. The object is
-                    // destroyed only when the fade completes, and then its slot is cleared.
+                    // destroyed only when the fade completes, and then its slot is cleared unless a
+                    // new character already took it.
                     DG.Tweening.DOTween.To(() => param.skeleton.a, (x) => param.skeleton.a = x, 0, ANIM_TIME_CHARACTER_FADE_OUT).OnComplete(
                         delegate ()
                         {
                             Destroy(param.gameObject);
                             param.gameObject.transform.parent = null;
-                            animCharacter[index] = null;
+                            if (animCharacter[index] == param)
+                            {
+                                animCharacter[index] = null;
+                            }
                         }
                     );
                 }
@@ -1008,9 +1012,9 @@ public class GameSceneView : MonoBehaviour
                     }
                 }
 
-                // The zoom was already in place before this apply, so characters snap to it
-                // instead of animating again.
-                if (currState.zoomed != -1 &&
+                // The zoom was already in place before this apply, so the zoomed character snaps
+                // to it instead of animating again.
+                if (currState.zoomed == i &&
                     prevState.zoomed != -1)
                 {
                     ApplyZoomImmediately(i);
@@ -1076,7 +1080,7 @@ public class GameSceneView : MonoBehaviour
         {
             ZoomInStaticChar(imgCharacterToFadeOut.transform, i);
         }
-        if (currState.zoomed != -1 &&
+        if (currState.zoomed == i &&
             prevState.zoomed != -1)
         {
             ZoomInStaticImmediately(imgCharacterToFadeOut.transform, i);
@@ -1204,10 +1208,10 @@ public class GameSceneView : MonoBehaviour
 
     public void ClearBackgroundParallax()
     {
-        // Stops and completes running tweens on both layers, which also ends the parallax callback
-        // loop.
-        DG.Tweening.ShortcutExtensions.DOKill(imgBackground.transform, true);
-        DG.Tweening.ShortcutExtensions.DOKill(imgBackgroundBlurred.transform, true);
+        // Kills running tweens on both layers without their completion callbacks, which ends the
+        // parallax callback loop.
+        DG.Tweening.ShortcutExtensions.DOKill(imgBackground.transform, false);
+        DG.Tweening.ShortcutExtensions.DOKill(imgBackgroundBlurred.transform, false);
         Vector3 currentPosition = new Vector3(0, transform.localPosition.y, transform.localPosition.z);
         if (currState.parallaxType == 2 && !isLandscapeMode)
         {
@@ -1221,8 +1225,8 @@ public class GameSceneView : MonoBehaviour
     }
 
     /// <summary>
-    /// Ping-pongs the background between x = -6 and x = 6 every 25 s. Both tweens call back when
-    /// they complete, so each leg starts the next one twice.
+    /// Ping-pongs the background between x = -6 and x = 6 every 25 s. Only the sharp layer's
+    /// tween calls back when it completes, so each leg starts the next one once.
     /// </summary>
     public void EnableBackgroundParallaxNPC1()
     {
@@ -1235,12 +1239,7 @@ public class GameSceneView : MonoBehaviour
                 EnableBackgroundParallaxNPC1();
             });
 
-            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, -6f, 25f)
-             .OnComplete(() =>
-             {
-                 parallaxDir = 1;
-                 EnableBackgroundParallaxNPC1();
-             });
+            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, -6f, 25f);
         }
         else
         {
@@ -1250,12 +1249,7 @@ public class GameSceneView : MonoBehaviour
                     parallaxDir = 0;
                     EnableBackgroundParallaxNPC1();
                 });
-            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, 6f, 25f)
-                .OnComplete(() =>
-                {
-                    parallaxDir = 0;
-                    EnableBackgroundParallaxNPC1();
-                });
+            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, 6f, 25f);
         }
     }
 

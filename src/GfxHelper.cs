@@ -57,8 +57,8 @@ public class GfxHelper : MonoBehaviour
         }
         else
         {
-            newScale.x = worldScreenWidth / width;
-            newScale.y = worldScreenHeight / height;
+            newScale.x = fScale * worldScreenWidth / width;
+            newScale.y = fScale * worldScreenHeight / height;
         }
 
         t.localScale = newScale;
@@ -84,9 +84,10 @@ public class GfxHelper : MonoBehaviour
             float ta = tC.a;
             float t_ia = 1 - tC.a;
             // Result alpha = ta + (1 - ta) * ba. For example, top alpha 0.5 over an opaque bottom
-            // gives 1. Colors are weighted by alpha, then divided by this result.
+            // gives 1. Colors are weighted by alpha, then divided by this result; a pixel clear in
+            // both stays clear.
             float ba = ta + t_ia * bC.a;
-            Color c = (tC * ta + bC * bC.a * t_ia) / ba;
+            Color c = ba > 0 ? (tC * ta + bC * bC.a * t_ia) / ba : new Color(0, 0, 0, 0);
             c.a = ba;
             resultPixels[i] = c;
         }

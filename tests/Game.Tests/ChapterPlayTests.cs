@@ -304,11 +304,30 @@ public class ChapterPlayTests : ChapterTest
         Assert.True(input.sceneHasInputPanel && !input.sceneHasAnswers);
         Assert.Equal("Alex", input.sceneInputPanelPlaceholderText);
 
+        // A text in slot a0 comes once, and eleven texts all come.
+        Assert.Equal("Hi you", Parse(Plan("\"type\":\"npc\",\"texts\":{\"a0\":{\"text\":\"Hi \"},\"a1\":{\"text\":\"you\"}}")).text);
+        string eleven = string.Join(",", Enumerable.Range(0, 11).Select(i => "\"a" + i + "\":{\"text\":\"" + i + "\"}"));
+        Assert.Equal("012345678910", Parse(Plan("\"type\":\"narrative\",\"texts\":{" + eleven + "}")).text);
+
         var next = Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"completed\",\"next\":{\"id\":2,\"slug\":\"2\",\"title\":\"Late\"}}}}");
         Assert.True(next.endOfChapter_Completed);
         Assert.Equal(2, next.endOfChapter_Next);
         Assert.Equal("Late", next.endOfChapter_NextTitle);
         Assert.Equal(-1, Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"completed\"}}}").endOfChapter_Next);
         Assert.False(Parse("{\"plan\":{},\"events\":{\"chapter\":{\"state\":\"started\"}}}").endOfChapter_Completed);
+    }
+
+    [Fact]
+    public void AStateCopiedBeforeTheNextSceneKeepsItsAnswersAndNextChapter()
+    {
+        var state = Parse("{\"plan\":{\"elements\":[{\"name\":\"Sam\",\"speaker\":true,\"type\":\"me\",\"texts\":{\"a1\":{\"text\":\"A\",\"value\":1},\"a2\":{\"text\":\"B\",\"value\":2}}}]},"
+            + "\"events\":{\"chapter\":{\"state\":\"completed\",\"next\":{\"id\":2,\"slug\":\"2\",\"title\":\"Late\"}}}}");
+        var copy = new GamePlayScreenState();
+        state.CopyTo(copy);
+        state.Reset();
+        Assert.Equal(new[] { "A", "B" }, copy.answerTexts);
+        Assert.Equal(new[] { 1, 2 }, copy.answerTextsValue);
+        Assert.Equal("2", copy.endOfChapter_NextSlug);
+        Assert.Equal("Late", copy.endOfChapter_NextTitle);
     }
 }

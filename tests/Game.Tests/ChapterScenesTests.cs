@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.GamePlay;
+using DG.Tweening;
 using GameServer;
 using MoreMountains.NiceVibrations;
 using UnityEngine;
@@ -234,5 +235,61 @@ public class ChapterScenesTests : ChapterTest
         Next();
         Shows("textNPCMiddleTextTyper: Lucas, stop flirting");
         Assert.Equal(0, canvas.alpha);
+    }
+
+    [Fact]
+    public void TheDressUpButtonComesBackForAChapterWithTheAvatar()
+    {
+        PlayAsGuest();
+        // As the splash sets it from a game configuration without dress-up.
+        MenuScreen.instance.isDressupEnabled = false;
+        Play(1, "It is your first morning");
+        Assert.False(GamePlayScreen.Instance.btnDressUp.activeSelf);
+        Key(KeyCode.Escape);
+        RunUntil(() => ChapterScreen.instance.gameObject.activeSelf);
+        MenuScreen.instance.isDressupEnabled = true;
+        Play(1, "It is your first morning");
+        Assert.True(GamePlayScreen.Instance.btnDressUp.activeSelf);
+    }
+
+    [Fact]
+    public void TheBackgroundParallaxRunsOneLoopAndStopsWhenCleared()
+    {
+        PlayAsGuest();
+        Play(1, "It is your first morning");
+        var view = GameSceneView.Instance;
+        var background = view.imgBackground.transform;
+        view.ClearBackgroundParallax();
+        view.EnableBackgroundParallaxNPC1();
+        Run(26);
+        Assert.Equal(1, background.DOKill());
+        view.EnableBackgroundParallaxNPC1();
+        view.ClearBackgroundParallax();
+        Run(0.5f);
+        Assert.Equal(0, background.DOKill());
+    }
+
+    [Fact]
+    public void AZoomKeptAcrossStepsStaysOnTheZoomedCharacter()
+    {
+        var step = Fixture.Server.Content.Chapter(1).steps.First(s => s.id == "s7a");
+        step.zoom = true;
+        try
+        {
+            PlayAsGuest();
+            At(1, "s5");
+            Play(1, "Lucas, stop flirting");
+            Run(1);
+            var characters = GameSceneView.Instance.imgCharacter.Take(2).Select(c => c.transform).ToArray();
+            var scales = characters.Select(c => c.localScale.x).ToArray();
+            Assert.True(scales[1] > scales[0]);
+            // From Emma's zoomed line straight to another one of hers.
+            lock (Fixture.Server.State.Lock) Avatar.Chapters[1].Step = "s6";
+            Next();
+            Shows("So polite.");
+            Run(1);
+            Assert.Equal(scales, characters.Select(c => c.localScale.x));
+        }
+        finally { step.zoom = false; }
     }
 }

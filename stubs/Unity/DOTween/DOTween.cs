@@ -23,9 +23,6 @@ namespace DG.Tweening
             return all.Count;
         }
 
-        /// <summary>Kills every tween without calling callbacks.</summary>
-        public static void Clear(bool destroy = false) => TweenManager.KillAll();
-
         internal static float Lerp(float a, float b, float t) => a + (b - a) * t;
 
         internal static Tweener Float(object target, DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)

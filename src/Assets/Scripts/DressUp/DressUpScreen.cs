@@ -1250,9 +1250,8 @@ namespace Assets.Scripts.DressUp
 
         public void ButtonZoomReleased()
         {
-            // DOTween.Clear(false) kills every tween in the game, not only this screen's zoom
-            // tweens.
-            DOTween.Clear(false); //destroy all tweens
+            // Kills only the avatar's zoom tweens, not the other screens' fades and slides.
+            avatarRectTransform.DOKill();
             
         }
 

@@ -6,8 +6,7 @@ namespace Assets.Scripts.GamePlay
     public class GamePlayScreenState
     {
         /// <summary>
-        /// Field initializers run before this body, so answerTexts and answerTextsValue already
-        /// exist when Reset calls Clear on them.
+        /// Field initializers run before this body; Reset then gives the state its own empty lists.
         /// </summary>
         public GamePlayScreenState()
         {
@@ -42,6 +41,8 @@ namespace Assets.Scripts.GamePlay
             t.weather = this.weather;
             t.endOfChapter_Completed = this.endOfChapter_Completed;
             t.endOfChapter_Next = this.endOfChapter_Next;
+            t.endOfChapter_NextSlug = this.endOfChapter_NextSlug;
+            t.endOfChapter_NextTitle = this.endOfChapter_NextTitle;
             t.sceneBackgroundUrl = this.sceneBackgroundUrl;
             t.characters = this.characters;
 
@@ -80,10 +81,10 @@ namespace Assets.Scripts.GamePlay
             this.npcName = string.Empty;
             this.npcFace = string.Empty;
             this.npcZoom = false;
-            // These two lists are emptied in place rather than replaced. Any state that received
-            // them through CopyTo loses its answers as well.
-            this.answerTexts.Clear();
-            this.answerTextsValue.Clear();
+            // These two lists are replaced rather than cleared, so a state that received them
+            // through CopyTo keeps its answers.
+            this.answerTexts = new List<string>();
+            this.answerTextsValue = new List<int>();
             // Clear works on this field in place because Weather is a struct field, not a copy.
             this.weather.Clear();
             this.endOfChapter_Completed = false;
@@ -108,8 +109,7 @@ namespace Assets.Scripts.GamePlay
         }
 
         /// <summary>
-        /// These two lists are created here, not in Reset, because Reset clears them and would
-        /// throw on null.
+        /// These two lists are created here as well as in Reset.
         /// </summary>
         public List<string> answerTexts = new List<string>();
         public List<int> answerTextsValue = new List<int>();

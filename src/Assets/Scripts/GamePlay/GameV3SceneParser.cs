@@ -158,9 +158,10 @@ namespace Assets.Scripts.GamePlay
         }
 
         /// <summary>
-        /// Packs the 11 text slots so the filled ones come first in their original order, then
-        /// strips HTML tags from the packed entries. It changes the passed Texts object in place,
-        /// so later readers of the same element see the changed slots.
+        /// Packs the 11 text slots into a1 onwards (a0 emptied) so the filled ones come first in
+        /// their original order, then strips HTML tags from the packed entries; eleven filled slots
+        /// stay where they are. It changes the passed Texts object in place, so later readers of
+        /// the same element see the changed slots.
         /// </summary>
         private void SortAndCleanTextsArray(ChapterDataResponse.Texts texts)
         {
@@ -219,7 +220,7 @@ namespace Assets.Scripts.GamePlay
             }
             // LIMPIAR HTML 
             n = 0;
-            for (; n < 10; n++)
+            for (; n < len; n++)
             {
                 if (ti[n] != null && ti[n].text != null)
                 {
@@ -230,6 +231,12 @@ namespace Assets.Scripts.GamePlay
             }
             // END LIMPIAR HTML 
 
+            // With all eleven slots filled nothing moved, and a1 to a10 cannot hold eleven texts.
+            if (ti[10] != null)
+            {
+                return;
+            }
+            texts.a0 = null;
             texts.a1 = ti[0];
             texts.a2 = ti[1];
             texts.a3 = ti[2];

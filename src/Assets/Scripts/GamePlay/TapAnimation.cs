@@ -47,7 +47,7 @@ namespace Assets.Scripts.GamePlay
 
         public void StartAnim()
         {
-            // Finishes any running loop first so two sequences never drive the same RectTransform.
+            // Kills any running loop first so two sequences never drive the same RectTransform.
             StopAnim();
 
             rectHand1 = handMe.GetComponent<RectTransform>();
@@ -65,9 +65,9 @@ namespace Assets.Scripts.GamePlay
         {
             if (mySequence != null)
             {
-                // Complete on an endlessly looping sequence ends it; the reference is kept, so a
-                // second call here just repeats that on the finished sequence.
-                mySequence.Complete();
+                // Complete does nothing on an endlessly looping sequence, so it is killed; the
+                // reference is kept, so a second call here just repeats that on the dead sequence.
+                mySequence.Kill();
             }
         }
     }
