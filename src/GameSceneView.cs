@@ -1225,11 +1225,13 @@ public class GameSceneView : MonoBehaviour
     }
 
     /// <summary>
-    /// Ping-pongs the background between x = -6 and x = 6 every 25 s. Only the sharp layer's
-    /// tween calls back when it completes, so each leg starts the next one once.
+    /// Ping-pongs the background between x = -6 and x = 6 every 25 s. Both tweens call back when
+    /// they complete; each leg first kills the running one of both layers, so a leg is started once.
     /// </summary>
     public void EnableBackgroundParallaxNPC1()
     {
+        DG.Tweening.ShortcutExtensions.DOKill(imgBackground.transform, false);
+        DG.Tweening.ShortcutExtensions.DOKill(imgBackgroundBlurred.transform, false);
         if (0 == parallaxDir)
         {
             ShortcutExtensions.DOMoveX(imgBackground.transform, -6f, 25f)
@@ -1239,7 +1241,12 @@ public class GameSceneView : MonoBehaviour
                 EnableBackgroundParallaxNPC1();
             });
 
-            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, -6f, 25f);
+            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, -6f, 25f)
+             .OnComplete(() =>
+             {
+                 parallaxDir = 1;
+                 EnableBackgroundParallaxNPC1();
+             });
         }
         else
         {
@@ -1249,7 +1256,12 @@ public class GameSceneView : MonoBehaviour
                     parallaxDir = 0;
                     EnableBackgroundParallaxNPC1();
                 });
-            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, 6f, 25f);
+            ShortcutExtensions.DOMoveX(imgBackgroundBlurred.transform, 6f, 25f)
+                .OnComplete(() =>
+                {
+                    parallaxDir = 0;
+                    EnableBackgroundParallaxNPC1();
+                });
         }
     }
 
