@@ -23,11 +23,13 @@ public class BankTests : GameTest
             typeof(IAPManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     }
 
-    static void OpenBankFromMenu()
+    /// <summary>Opens the bank and waits for the server's packs; the store starts on a later frame.</summary>
+    internal static void OpenBankFromMenu()
     {
         Tap("MenuScreen.OpenMenuScreen");
         Run(0.5f);
         Tap("MenuScreen.BankClickEvent");
+        RunUntil(() => InAppPurchaseScreen.instance.bankDataParent.GetComponentsInChildren<DisplayInApp>().Length > 0);
         Run(1);
     }
 

@@ -89,11 +89,11 @@ public class PlatformTests : GameTest, IDisposable
         Assert.Equal("", OneSignal.Tags["username"]);
         PlayChapterOne();
         Assert.Equal("1", OneSignal.Tags["current_chapter_id"]);
-        for (int i = 0; i < 8 && !OneSignal.Tags.ContainsKey("speaker_name"); i++)
-        {
-            Tap("GamePlayScreen.OnPointerClick");
-            Run(1.5f);
-        }
+        RunUntil(() => ScreenText.Contains("textNarrativeTextTyper: It is your"));
+        Tap("GamePlayScreen.OnPointerClick");
+        Run(1);
+        Tap("GamePlayScreen.OnPointerClick");
+        RunUntil(() => OneSignal.Tags.ContainsKey("speaker_name"));
         Assert.Equal("Lucas", OneSignal.Tags["speaker_name"]);
         Assert.Equal("Hey! You must be the new one. I'm Lucas.", OneSignal.Tags["speaker_sentence"]);
     }
@@ -181,10 +181,7 @@ public class PlatformTests : GameTest, IDisposable
         PlayAsGuest();
         var log = Logged(() =>
         {
-            Tap("MenuScreen.OpenMenuScreen");
-            Run(0.5f);
-            Tap("MenuScreen.BankClickEvent");
-            Run(1);
+            BankTests.OpenBankFromMenu();
             Tap("InAppPurchaseScreen.InAppBestProductClickEvent");
             IAPManager.SharedInstance.OnInAppPurchaseSuccessful("energy_pack_large", PaidToken(), "GPA.12");
             RunUntil(() => PopupScreen.Instance.gameObject.activeSelf);
